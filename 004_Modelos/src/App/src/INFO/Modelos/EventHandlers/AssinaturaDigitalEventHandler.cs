@@ -1,0 +1,4 @@
+namespace INFO.EventHandlers 
+{
+  public delegate void AssinaturaDigitalEventHandler(object sender, AssinaturaDigitalEventArgs e);
+}

@@ -1,0 +1,23 @@
+namespace INFO
+{
+  public class INFOValidadeToken
+  {
+    public int TempoValidade
+    {
+      get;
+      set;
+    }
+
+    public string Id
+    {
+      get;
+      set;
+    }
+
+    public string CertificateFingerprint
+    {
+      get;
+      set;
+    }
+  }
+}

@@ -1,0 +1,12 @@
+namespace INFO
+{
+  public class INFOVersaoAssembly
+  {
+    public string Versao
+    {
+      get;
+      set;
+    }
+
+  }
+}

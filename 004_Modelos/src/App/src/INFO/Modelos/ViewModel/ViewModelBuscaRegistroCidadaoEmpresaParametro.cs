@@ -1,0 +1,18 @@
+namespace INFO.ViewModel 
+{
+  public class ViewModelBuscaRegistroCidadaoEmpresaParametro
+  {
+    public INFOBuscaRegistroCidadaoEmpresa ObjInfoBuscaRegistroCidadaoEmpresa
+    {
+      get;
+      set;
+    }
+    
+    public INFOBuscaRegistroCidadaoEmpresaParametro ObjInfoBuscaRegistroCidadaoEmpresaParametro
+    {
+      get;
+      set;
+    }
+
+  }
+}

@@ -1,0 +1,18 @@
+namespace INFO.ViewModel
+{
+  public class ViewModelCodigoAutorizacaoParametro
+  {    
+    public INFOCodigoAutorizacao ObjInfoCodigoAutorizacao
+    {
+      get;
+      set;
+    }
+    
+    public INFOCodigoAutorizacaoParametro ObjInfoCodigoAutorizacaoParametro
+    {
+      get;
+      set;
+    }
+    
+  }
+}

@@ -1,0 +1,18 @@
+namespace INFO.ViewModel 
+{
+  public class ViewModelTokenAutorizacaoParametro
+  {    
+    public INFOTokenAutorizacao ObjInfoTokenAutorizacao
+    {
+      get;
+      set;
+    }
+    
+    public INFOTokenAutorizacaoParametro ObjInfoTokenAutorizacaoParametro
+    {
+      get;
+      set;
+    }
+
+  }
+}
