@@ -23,8 +23,8 @@ namespace BLL
                 
                 await Task.Run(() =>
                 {
-                    var client = new RestClient("https://certificado.vidaas.com.br/");
-                    RestRequest restRequest = new RestRequest("v0/oauth/application/", Method.POST);
+                    var client = new RestClient(BLLGlobal.Instance.UrlVidas);
+                    RestRequest restRequest = new RestRequest("oauth/application/", Method.POST);
                     restRequest.AddHeader("Accept", "application/json");
 
                     restRequest.Parameters.Clear();
@@ -46,6 +46,8 @@ namespace BLL
                     
 
                     INFOAplicacaoParametro objAplicacaoParametro = JsonConvert.DeserializeObject<INFOAplicacaoParametro>(response.Content);
+                    BLLGlobal.Instance.ClientId = objAplicacaoParametro.ClienteId;
+                    BLLGlobal.Instance.ClientSecret = objAplicacaoParametro.ClientSecret;
                 });
 
             }

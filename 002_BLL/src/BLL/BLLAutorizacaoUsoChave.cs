@@ -90,14 +90,14 @@ namespace BLL
                             }
                             else
                             {
-								BLLProxy objBLLProxy = new BLLProxy();
+								BLLProxy objBLLProxyInserir = new BLLProxy();
 								INFOProxy objInfoProxy = new INFOProxy()
 								{
 									IdProxy = BLL.Criptografia.Criptografia.EncryptString(Guid.NewGuid().ToString(), BLL.Criptografia.Criptografia.Key, BLL.Criptografia.Criptografia.IV),
 									IsProxySistema = true,
 								};
 
-								objBLLProxy.InserirConfiguracaoProxy(objInfoProxy);
+								objBLLProxyInserir.InserirConfiguracaoProxy(objInfoProxy);
 							}
 						}
 						else

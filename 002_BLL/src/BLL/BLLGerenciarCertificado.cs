@@ -682,12 +682,12 @@ namespace BLL
             string cpfCnpj = String.Empty;
             try
             {
-                var splitedsubject = certificado.Subject.Split(",");
+                var splitedsubject = certificado.Subject.Split(',');
                 foreach (string str in splitedsubject)
                 {
                     if (str.Contains("CN="))
                     {
-                        cpfCnpj = str.Split(":")[1];
+                        cpfCnpj = str.Split(':')[1];
                     }
                 }
 
@@ -720,12 +720,12 @@ namespace BLL
             try
             {
                 var certificado = ObterCertificado(base64);
-                var splitedsubject = certificado.Subject.Split(",");
+                var splitedsubject = certificado.Subject.Split(',');
                 foreach (string str in splitedsubject)
                 {
                     if (str.Contains("CN="))
                     {
-                        cpfCnpj = str.Split(":")[1];
+                        cpfCnpj = str.Split(':')[1];
                     }
                 }
             }
@@ -745,12 +745,12 @@ namespace BLL
             string cpfCnpj = String.Empty;
             try
             {
-                var splitedsubject = subject.Split(",");
+                var splitedsubject = subject.Split(',');
                 foreach (string str in splitedsubject)
                 {
                     if (str.Contains("CN="))
                     {
-                        cpfCnpj = str.Split(":")[1];
+                        cpfCnpj = str.Split(':')[1];
                     }
                 }
             }
@@ -835,13 +835,13 @@ namespace BLL
                     ReadOnlyMemory<byte> wrapTlv = otherName.ReadEncodedValue();
 
                     // 2) Leia o conteúdo do wrapper
-                    var innerReader = new AsnReader(wrapTlv, AsnEncodingRules.BER);
+                    var innerReader = new AsnReader(wrapTlv, AsnEncodingRules.BER).ReadSequence(wrapTag);
 
                     // Alguns emissores (ex.: Valid) usam OCTET STRING:
                     // [0] { OCTET STRING contendo o ASCII "CPFNOME…" }
-                    if (innerReader.PeekTag().HasSameClassAndValue(wrapTag))
+                    if (innerReader.PeekTag().HasSameClassAndValue(Asn1Tag.PrimitiveOctetString))
                     {
-                        var octets = innerReader.ReadOctetString(wrapTag);
+                        var octets = innerReader.ReadOctetString();
                         var s = Encoding.UTF8.GetString(octets).Trim();
                         return s;
                     }
@@ -974,12 +974,12 @@ namespace BLL
             string cpfCnpj = String.Empty;
             try
             {
-                var splitedsubject = subject.Split(",");
+                var splitedsubject = subject.Split(',');
                 foreach (string str in splitedsubject)
                 {
                     if (str.Contains("CN="))
                     {
-                        cpfCnpj = str.Split(":")[0].Replace("CN=","");
+                        cpfCnpj = str.Split(':')[0].Replace("CN=","");
                         cpfCnpj = cpfCnpj.Replace("\"","");
                         break;
                     }

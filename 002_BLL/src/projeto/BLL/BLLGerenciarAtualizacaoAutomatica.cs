@@ -177,7 +177,7 @@ namespace BLL
             INFOAtualizacao objInfoAtualizacao = null;
             try
             {
-                RestRequest request = new RestRequest($@"https://storage.googleapis.com/BUCKET_ID/{fileName}", Method.GET);
+                RestRequest request = new RestRequest(fileName, Method.GET);
 
                 if (BLLGlobal.Instance.GravaLogCompleto.Equals("Y")) BLLGlobal.LOG.Info($" Classe:  BLLGerenciarAtualizacaoAutomatica --> Método: {MethodBase.GetCurrentMethod().DeclaringType} --> Request - https://storage.googleapis.com/BUCKET_ID/{fileName}");
 
@@ -237,7 +237,7 @@ namespace BLL
             try
             {
                 var client = new RestClient(BLLGlobal.Instance.UrlAtualizacao);
-                var request = new RestRequest($@"https://storage.googleapis.com/BUCKET_ID/update_configuration.json", Method.GET);
+                var request = new RestRequest("update_configuration.json", Method.GET);
 
                 if (BLLGlobal.Instance.GravaLogCompleto.Equals("Y")) BLLGlobal.LOG.Info($" Classe:  BLLGerenciarAtualizacaoAutomatica --> Método: {MethodBase.GetCurrentMethod().DeclaringType} --> Request - https://storage.googleapis.com/BUCKET_ID/update_configuration.json");
 

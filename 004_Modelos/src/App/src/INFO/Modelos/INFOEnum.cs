@@ -6,6 +6,7 @@ namespace INFO
     { 
       INSTALAR_CERTIFICADO = 1,
       ASSINATURA_DIGITAL = 2,
+      TRANSACAO = 3,
     }
 
     public enum NAMEDPIPE_ACTIONS 

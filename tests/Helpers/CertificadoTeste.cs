@@ -1,0 +1,43 @@
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Generators;
+using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Math;
+using Org.BouncyCastle.Security;
+using Org.BouncyCastle.X509;
+using System;
+using System.Security.Cryptography.X509Certificates;
+
+namespace VIDaaS.Tests.Helpers
+{
+    /// <summary>Cria certificados de teste (Mono não tem CertificateRequest).</summary>
+    public static class CertificadoTeste
+    {
+        public static X509Certificate2 Criar(string subject, string issuer = "CN=AC VALID TESTE", Asn1Encodable valorCpfSan = null)
+        {
+            var gerador = new RsaKeyPairGenerator();
+            gerador.Init(new Org.BouncyCastle.Crypto.KeyGenerationParameters(new SecureRandom(), 1024));
+            AsymmetricCipherKeyPair chaves = gerador.GenerateKeyPair();
+
+            var cert = new X509V3CertificateGenerator();
+            cert.SetSerialNumber(BigInteger.ValueOf(DateTime.Now.Ticks));
+            cert.SetSubjectDN(new X509Name(subject));
+            cert.SetIssuerDN(new X509Name(issuer));
+            cert.SetNotBefore(DateTime.UtcNow.AddDays(-1));
+            cert.SetNotAfter(DateTime.UtcNow.AddYears(1));
+            cert.SetPublicKey(chaves.Public);
+            if (valorCpfSan != null)
+            {
+                var outroNome = new DerSequence(new DerObjectIdentifier("2.16.76.1.3.1"), new DerTaggedObject(true, 0, valorCpfSan));
+                cert.AddExtension(X509Extensions.SubjectAlternativeName, false, new GeneralNames(new GeneralName(GeneralName.OtherName, outroNome)));
+            }
+            return new X509Certificate2(cert.Generate(new Asn1SignatureFactory("SHA256WithRSA", chaves.Private)).GetEncoded());
+        }
+
+        public static string Pem(X509Certificate2 certificado)
+        {
+            return "-----BEGIN CERTIFICATE-----\n" + Convert.ToBase64String(certificado.RawData, Base64FormattingOptions.InsertLineBreaks) + "\n-----END CERTIFICATE-----";
+        }
+    }
+}
