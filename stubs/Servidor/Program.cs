@@ -1,8 +1,8 @@
 // STAND-IN, not the real servers: one local process that answers for the VIDaaS API (v0/oauth/...),
 // the VIDaaS trusted services (trusted-services/...), the update bucket and update web service (atualizacao/...),
 // and, as a plain HTTP forward proxy, for the foreign redirect target (http://www.empresa.example) that the
-// authorization redirects to. It binds 127.0.0.1 only. Its users, applications and tickets come from dados.json;
-// the keys and certificates it makes are kept in the folder "estado" of its working directory.
+// authorization redirects to, and the certificate issuer (emissor/...) of the issuance by ticket. It binds 127.0.0.1
+// only. Its users, applications and tickets come from dados.json; the keys and certificates it makes are kept in the folder "estado" of its working directory.
 using Servidor;
 
 string strPorta = args.Length > 0 ? args[0] : "5080";
@@ -27,5 +27,6 @@ app.Use(async (ctx, next) =>
 
 VidaasApi.Mapear(app, objDados, objAc);
 Atualizacao.Mapear(app);
+Emissor.Mapear(app, objDados, objAc);
 
 app.Run("http://127.0.0.1:" + strPorta);

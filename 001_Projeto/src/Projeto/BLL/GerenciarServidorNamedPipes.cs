@@ -12,7 +12,7 @@ namespace BLL
 {
     public class GerenciarServidorNamedPipes
     {
-        private static NamedPipeServerStream server = new NamedPipeServerStream("VIDaaS", PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.CurrentUserOnly);
+        private static NamedPipeServerStream server = new NamedPipeServerStream("VIDaaS", PipeDirection.InOut, 1, PipeTransmissionMode.Byte, (PipeOptions)0x20000000 /* PipeOptions.CurrentUserOnly, ausente nos assemblies de referência do net48 */);
         public static bool continuaCountDownTime = false;
         private static StreamString ss = new StreamString(server);
         public static void StopServer()

@@ -85,6 +85,12 @@ namespace VIDaaS_Desktop.Properties
 
         internal static global::System.Drawing.Bitmap duvidas => GetBitmap("duvidas");
 
+        internal static global::System.Drawing.Bitmap emitirCertificado1 => GetBitmap("emitirCertificado1");
+
+        internal static global::System.Drawing.Bitmap _validoA1 => GetBitmap("_validoA1");
+
+        internal static global::System.Drawing.Bitmap validoA3 => GetBitmap("validoA3");
+
         internal static global::System.Drawing.Bitmap emitirCertificadoA1 => GetBitmap("emitirCertificadoA1");
 
         internal static global::System.Drawing.Bitmap emitirCertificadoA3 => GetBitmap("emitirCertificadoA3");

@@ -329,7 +329,7 @@ namespace VIDaaS_Desktop
             return csrPem.ToString();
         }
 
-        private static string GetXmlContent(string content, string tagStart, string tagEnd)
+        internal static string GetXmlContent(string content, string tagStart, string tagEnd)
         {
             string response = "";
 

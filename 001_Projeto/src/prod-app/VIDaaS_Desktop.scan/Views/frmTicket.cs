@@ -179,7 +179,7 @@ namespace VIDaaS_Desktop
                             }
                             else
                             {
-                                string[] tags = provider.tags.Split(",");
+                                string[] tags = provider.tags.Split(',');
                                 foreach (string tag in tags)
                                 {
                                     foreach (ReaderInfo r in readers)
@@ -431,7 +431,7 @@ namespace VIDaaS_Desktop
                 if (status != SCARD_S_SUCCESS) throw new Exception($"SCardListReaders (2) falhou com código 0x{status:X8}");
 
                 string allReaders = Encoding.Unicode.GetString(buffer);
-                string[] readerNames = allReaders.Split('\0', StringSplitOptions.RemoveEmptyEntries);
+                string[] readerNames = allReaders.Split(new[] { '\0' }, StringSplitOptions.RemoveEmptyEntries);
 
                 // 3. Montar array para SCardGetStatusChange
                 SCARD_READERSTATE[] readerStates = new SCARD_READERSTATE[readerNames.Length];

@@ -66,7 +66,7 @@ namespace VIDaaS_Desktop
             // 
             // img_certificado
             // 
-            img_certificado.Image = Properties.Resource.emitirCertificado1;
+            img_certificado.Image = Properties.Resources.emitirCertificado1;
             img_certificado.Location = new System.Drawing.Point(226, 240);
             img_certificado.Name = "img_certificado";
             img_certificado.Size = new System.Drawing.Size(1146, 496);

@@ -15,6 +15,28 @@ namespace VIDaaS_Desktop
 
         private readonly bool getNonce;
 
+        public stopSignLoopType stopSignLoop;
+        public string CpfCnpjRequisicao { get; private set; }
+        public string AliasRequisicao { get; private set; }
+        public INFONamedPipe NamedPipeRequisicao { get; private set; }
+
+        /// <summary>
+        /// Guarda a requisição recebida pelo named pipe e mostra a janela para o usuário escolher o método de assinatura.
+        /// </summary>
+        public void requisitarAssinaturaDigital(string cpfcnpj, string alias, INFONamedPipe objNamedPipe)
+        {
+            CpfCnpjRequisicao = cpfcnpj;
+            AliasRequisicao = alias;
+            NamedPipeRequisicao = objNamedPipe;
+            visibilidadeEnabled(true);
+        }
+
+        private void finalizarRequisicao()
+        {
+            NamedPipeRequisicao = null;
+            stopSignLoop?.Invoke(false);
+        }
+
         private async void Bt_Continuar_Click(object sender, EventArgs e)
         {
             if (rb_certificadoA1.Checked)
@@ -24,6 +46,7 @@ namespace VIDaaS_Desktop
                     stopSignLoop = (result) => { visibilidadeEnabled(result); }
                 };
                 frm.ShowDialog();
+                finalizarRequisicao();
                 visibilidadeEnabled(false);
             }
             else if (rb_certificadoEmNuvem.Checked)
@@ -33,6 +56,7 @@ namespace VIDaaS_Desktop
                     stopSignLoop = (result) => { visibilidadeEnabled(result); }
                 };
                 frm.ShowDialog();
+                finalizarRequisicao();
                 visibilidadeEnabled(false);
             }
             else if(!rb_certificadoA1.Checked && !rb_certificadoEmNuvem.Checked)
@@ -76,7 +100,7 @@ namespace VIDaaS_Desktop
                 {
                     if (img_certificado != null) 
                     {
-                        img_certificado.Image = Properties.Resource._validoA1;
+                        img_certificado.Image = Properties.Resources._validoA1;
                         img_certificado.SizeMode = PictureBoxSizeMode.StretchImage;
                     }
                 }
@@ -91,7 +115,7 @@ namespace VIDaaS_Desktop
                 {
                     if (img_certificado != null)
                     {
-                        img_certificado.Image = Properties.Resource.validoA3;
+                        img_certificado.Image = Properties.Resources.validoA3;
                         img_certificado.SizeMode = PictureBoxSizeMode.StretchImage;
                     }
                 }
