@@ -3,10 +3,12 @@ using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Generators;
 using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.Math;
 using Org.BouncyCastle.Security;
 using Org.BouncyCastle.X509;
 using System;
+using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 
 namespace VIDaaS.Tests.Helpers
@@ -16,8 +18,14 @@ namespace VIDaaS.Tests.Helpers
     {
         public static X509Certificate2 Criar(string subject, string issuer = "CN=AC VALID TESTE", Asn1Encodable valorCpfSan = null)
         {
+            return CriarComChave(subject, issuer, valorCpfSan).Certificado;
+        }
+
+        /// <summary>Certificado e a sua chave (RSA do .NET); com urlAia, a extensão Authority Information Access (caIssuers).</summary>
+        public static (X509Certificate2 Certificado, RSA Chave) CriarComChave(string subject, string issuer = "CN=AC VALID TESTE", Asn1Encodable valorCpfSan = null, string urlAia = null)
+        {
             var gerador = new RsaKeyPairGenerator();
-            gerador.Init(new Org.BouncyCastle.Crypto.KeyGenerationParameters(new SecureRandom(), 1024));
+            gerador.Init(new Org.BouncyCastle.Crypto.KeyGenerationParameters(new SecureRandom(), 2048));
             AsymmetricCipherKeyPair chaves = gerador.GenerateKeyPair();
 
             var cert = new X509V3CertificateGenerator();
@@ -32,7 +40,10 @@ namespace VIDaaS.Tests.Helpers
                 var outroNome = new DerSequence(new DerObjectIdentifier("2.16.76.1.3.1"), new DerTaggedObject(true, 0, valorCpfSan));
                 cert.AddExtension(X509Extensions.SubjectAlternativeName, false, new GeneralNames(new GeneralName(GeneralName.OtherName, outroNome)));
             }
-            return new X509Certificate2(cert.Generate(new Asn1SignatureFactory("SHA256WithRSA", chaves.Private)).GetEncoded());
+            if (urlAia != null)
+                cert.AddExtension(X509Extensions.AuthorityInfoAccess, false, new AuthorityInformationAccess(X509ObjectIdentifiers.IdADCAIssuers, new GeneralName(GeneralName.UniformResourceIdentifier, urlAia)));
+            var objCertificado = new X509Certificate2(cert.Generate(new Asn1SignatureFactory("SHA256WithRSA", chaves.Private)).GetEncoded());
+            return (objCertificado, DotNetUtilities.ToRSA((RsaPrivateCrtKeyParameters)chaves.Private));
         }
 
         public static string Pem(X509Certificate2 certificado)
