@@ -28,6 +28,8 @@ namespace VIDaaS.Tests.Helpers
         {
             if (objInvocador != null)
                 return;
+            // As configurações são lidas primeiro fora da thread de interface, como o programa as lê no início (Main).
+            _ = global::BLL.BLLGlobal.Instance;
             var objPronta = new ManualResetEvent(false);
             var objThread = new Thread(() =>
             {

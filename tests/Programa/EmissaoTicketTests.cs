@@ -25,7 +25,8 @@ namespace VIDaaS.Tests.Programa
             try
             {
                 var ui = new InterfaceTeste(() => new frmInstalarCertificadoA1(Rectangle.Empty, "123456789", "emissao123", false));
-                Assert.Contains(ui.Encerrar(false), j => j.Contains("Certificado A1 emitido com sucesso!"));
+                var lstJanelas = ui.Encerrar(false);
+                Assert.True(lstJanelas.Any(j => j.Contains("Certificado A1 emitido com sucesso!")), string.Join(" / ", lstJanelas));
                 Assert.True(((frmInstalarCertificadoA1)ui.Janela).success, "sem sucesso");
 
                 var objTicket = objDal.ObtemINFOTicket("123456789");

@@ -33,7 +33,12 @@ namespace BLL
                         UrlAtualizacao = appSettings["UrlAtualizacao"],
                         ClientId = appSettings["ClientId"],
                         ClientSecret = appSettings["ClientSecret"],
-                        TempoEspera = Convert.ToInt64(appSettings["TempoEspera"] ?? "0")
+                        TempoEspera = Convert.ToInt64(appSettings["TempoEspera"] ?? "0"),
+                        UrlEmissorAutenticacao = appSettings["UrlEmissorAutenticacao"],
+                        UrlEmissorRA = appSettings["UrlEmissorRA"],
+                        UrlEmissorRequisicao = appSettings["UrlEmissorRequisicao"],
+                        UsuarioEmissor = appSettings["UsuarioEmissor"],
+                        SenhaEmissor = appSettings["SenhaEmissor"]
                     };
                     if (appSettings["ChaveCriptografia"] != null)
                     {
@@ -54,5 +59,10 @@ namespace BLL
         public string TokenAcesso { get; set; }
         public string DescricaoAplicacao { get; set; }
         public long TempoEspera { get; set; }
+        public string UrlEmissorAutenticacao { get; set; }
+        public string UrlEmissorRA { get; set; }
+        public string UrlEmissorRequisicao { get; set; }
+        public string UsuarioEmissor { get; set; }
+        public string SenhaEmissor { get; set; }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.Configuration;
 using System.Diagnostics;
 using System.Drawing;
 using System.Formats.Asn1;
@@ -70,7 +69,7 @@ namespace VIDaaS_Desktop
                 // Reuso: o certificado já emitido para o ticket
                 if (infoTicket.token != null)
                 {
-                    var restClientToken = new RESTClient("application/json", ConfigurationManager.AppSettings["UrlEmissorRequisicao"] + "ticket/" + ticket + "/token/" + infoTicket.token + "/passphrase/" + senha, "{}", "GET");
+                    var restClientToken = new RESTClient("application/json", BLL.BLLGlobal.Instance.UrlEmissorRequisicao + "ticket/" + ticket + "/token/" + infoTicket.token + "/passphrase/" + senha, "{}", "GET");
                     await restClientToken.SendRequestAsync();
 
                     if (restClientToken.Success)
@@ -83,8 +82,8 @@ namespace VIDaaS_Desktop
                 // Gera novo se não tem reuso
                 if (cert == null)
                 {
-                    string restBody = new JObject() { ["user"] = ConfigurationManager.AppSettings["UsuarioEmissor"], ["password"] = ConfigurationManager.AppSettings["SenhaEmissor"] }.ToString();
-                    var restClient = new RESTClient("application/json", ConfigurationManager.AppSettings["UrlEmissorAutenticacao"], restBody);
+                    string restBody = new JObject() { ["user"] = BLL.BLLGlobal.Instance.UsuarioEmissor, ["password"] = BLL.BLLGlobal.Instance.SenhaEmissor }.ToString();
+                    var restClient = new RESTClient("application/json", BLL.BLLGlobal.Instance.UrlEmissorAutenticacao, restBody);
                     await restClient.SendRequestAsync();
 
                     if (!restClient.Success)
@@ -109,7 +108,7 @@ namespace VIDaaS_Desktop
                         "<ser:token>" + token + "</ser:token>" +
                         "</ser:certificateRequestFromWindowsA1></soapenv:Body></soapenv:Envelope>";
 
-                    var soapClient = new SOAPClient(ConfigurationManager.AppSettings["UrlEmissorRA"], soapAction, soapMessage);
+                    var soapClient = new SOAPClient(BLL.BLLGlobal.Instance.UrlEmissorRA, soapAction, soapMessage);
                     await soapClient.SendRequestAsync();
                     this.barInstalando.Invoke(new MethodInvoker(() => { barInstalando.Value = 70; }));
 
