@@ -7,6 +7,6 @@ dotnet build VIDaaS.sln -v q -nologo
 (cd stubs/Servidor && exec dotnet bin/Debug/net10.0/Servidor.dll) > stubs/Servidor/servidor.log 2>&1 &
 SERVIDOR=$!
 trap 'kill $SERVIDOR 2>/dev/null || true' EXIT
-for i in $(seq 1 50); do curl -s -o /dev/null http://127.0.0.1:5080/ && break; sleep 0.2; done
+for i in $(seq 1 150); do curl -s -o /dev/null http://127.0.0.1:5080/ && break; sleep 0.2; done
 # the crypt32 stand-in (libcrypt32.so) is built beside the test assembly; the test host loads it from there
 LD_LIBRARY_PATH="$PWD/tests/bin/Debug/net48" xvfb-run -a dotnet test VIDaaS.sln --no-build
