@@ -142,6 +142,8 @@ namespace VIDaaS.Tests.Programa
         [Fact]
         public void Thumbprint_desconhecido_recebe_a_mensagem_do_programa()
         {
+            using (var objStore = new X509Store(StoreName.My, StoreLocation.CurrentUser))
+                objStore.Open(OpenFlags.ReadWrite); // no Windows o repositório do usuário sempre existe; no Mono, só depois de aberto para escrita
             string strResposta = PipeTeste.Enviar(JsonConvert.SerializeObject(new INFONamedPipe() { ACAONamedPipe = 1, Thumbprint = "0000000000000000000000000000000000000000", ValorBase64 = "AAAA" }));
             Assert.Equal("Não foi possível obter o CPF a partir do certificado digital. Tente novamente!", strResposta);
         }
