@@ -9,4 +9,4 @@ SERVIDOR=$!
 trap 'kill $SERVIDOR 2>/dev/null || true' EXIT
 for i in $(seq 1 150); do curl -s -o /dev/null http://127.0.0.1:5080/ && break; sleep 0.2; done
 # the crypt32 stand-in (libcrypt32.so) is built beside the test assembly; the test host loads it from there
-LD_LIBRARY_PATH="$PWD/tests/bin/Debug/net48" xvfb-run -a dotnet test VIDaaS.sln --no-build
+LD_LIBRARY_PATH="$PWD/tests/bin/Debug/net48" xvfb-run -a dotnet test VIDaaS.sln --no-build -- RunConfiguration.TestSessionTimeout=900000
