@@ -4,6 +4,8 @@ set -e
 cd "$(dirname "$0")"
 dotnet build stubs/Servidor/Servidor.csproj -v q -nologo
 dotnet build VIDaaS.sln -v q -nologo
+# the tests start from an empty local base (LiteDB files the test host writes beside its folder)
+rm -f tests/bin/Debug/*VIDaaSConnect001* tests/bin/Debug/*ViDaaSConnect.db*
 (cd stubs/Servidor && exec dotnet bin/Debug/net10.0/Servidor.dll) > stubs/Servidor/servidor.log 2>&1 &
 SERVIDOR=$!
 trap 'kill $SERVIDOR 2>/dev/null || true' EXIT
