@@ -23,14 +23,6 @@ namespace VIDaaS_Desktop
                     frm.Icon = SystemIcons.Error;
                     frm.ShowIcon = true;
                 }
-                if (style == AnimateStyle.FadeIn)
-                {
-                    frm.Opacity = 0;
-                    System.Windows.Forms.Timer tmrFade = new System.Windows.Forms.Timer() { Interval = 20 };
-                    tmrFade.Tick += (s, e) => { frm.Opacity = System.Math.Min(1, frm.Opacity + 0.1); if (frm.Opacity >= 1) tmrFade.Stop(); };
-                    frm.Shown += (s, e) => tmrFade.Start();
-                    frm.FormClosed += (s, e) => tmrFade.Dispose();
-                }
                 frm.ShowDialog();
                 return buttons == Buttons.OK ? DialogResult.OK : frm.DialogResult;
             }
