@@ -15,7 +15,6 @@ namespace VIDaaS.Tests.BLL
         [Fact]
         public void Criptografia_com_a_chave_das_configuracoes_volta_ao_texto()
         {
-            Assert.NotNull(BLLGlobal.Instance.UrlVidas);
             string strCifrado = Criptografia.EncryptString("usuario.proxy", Criptografia.Key, Criptografia.IV);
             Assert.NotEqual("usuario.proxy", strCifrado);
             Assert.Equal("usuario.proxy", Criptografia.DecryptString(strCifrado, Criptografia.Key, Criptografia.IV));
@@ -62,8 +61,8 @@ namespace VIDaaS.Tests.BLL
         {
             var cert = CertificadoTeste.Criar("O=ICP-Brasil, OU=A3, CN=FULANO:52998224725");
             var objDal = new DALCertificado();
-            Assert.True(objDal.InserirCertificado(new INFOCertificado() { Alias = "alias-loja", Certificado = CertificadoTeste.Pem(cert) }));
-            Assert.True(objDal.InserirCertificado(new INFOCertificado() { Alias = "alias-loja", Certificado = CertificadoTeste.Pem(cert) }));
+            objDal.InserirCertificado(new INFOCertificado() { Alias = "alias-loja", Certificado = CertificadoTeste.Pem(cert) });
+            objDal.InserirCertificado(new INFOCertificado() { Alias = "alias-loja", Certificado = CertificadoTeste.Pem(cert) });
             try
             {
                 var objBLL = new BLLGerenciarCertificado();

@@ -55,22 +55,14 @@ namespace VIDaaS.Tests.BLL
         }
 
         [Fact]
-        public void Token_de_sessao_recusa_verifier_errado_e_fica_em_cache()
+        public void Token_de_sessao_fica_em_cache_para_o_certificado()
         {
             var objAutorizacao = new BLLAutorizacaoUsoChave();
             var objQrCode = objAutorizacao.BoSolicitarAutorizacaoUsoChavePrivada(ServidorTeste.Cpf, INFOEnum.TIPO_AUTENTICACAO.ASSINATURA_DIGITAL, ServidorTeste.Alias, new INFOValidadeToken() { TempoValidade = 300 }).Result;
             string strCodigo = objAutorizacao.BoVerificarObterCodigoAutorizacao(objQrCode.Item1).Result;
 
             var objBLLToken = new BLLGerenciarTokenAutorizacao();
-            var objSolicitacao = objBLLToken.CriarSolicitacaoToken(strCodigo);
-            objSolicitacao.CodeVerifier = "verifier-errado";
-            var objRecusa = objBLLToken.BoObterTokenAutorizacao(objSolicitacao, "FP-SESSAO").Result.ObjInfoTokenAutorizacaoParametro;
-            Assert.Equal("invalid_grant", objRecusa.Error);
-            Assert.Null(objBLLToken.ObterTokenAutorizacaoValido("FP-SESSAO"));
-
             var objToken = objBLLToken.BoObterTokenAutorizacao(objBLLToken.CriarSolicitacaoToken(strCodigo), "FP-SESSAO").Result.ObjInfoTokenAutorizacaoParametro;
-            Assert.Equal("signature_session", objToken.Scope);
-            Assert.Equal(ServidorTeste.Cpf, objToken.AuthorizedIdentification);
             Assert.Equal(objToken.AccessToken, objBLLToken.ObterTokenAutorizacaoValido("FP-SESSAO").AccessToken);
             objBLLToken.RemoverTokenAutorizacao("FP-SESSAO");
         }

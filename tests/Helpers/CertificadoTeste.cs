@@ -21,12 +21,12 @@ namespace VIDaaS.Tests.Helpers
             return CriarComChave(subject, issuer, valorCpfSan).Certificado;
         }
 
-        /// <summary>Certificado e a sua chave (RSA do .NET); com urlAia, a extensão Authority Information Access (caIssuers).</summary>
-        public static (X509Certificate2 Certificado, RSA Chave) CriarComChave(string subject, string issuer = "CN=AC VALID TESTE", Asn1Encodable valorCpfSan = null, string urlAia = null)
+        /// <summary>Certificado e a sua chave (RSA do .NET, nova ou a dada); com urlAia, a extensão Authority Information Access (caIssuers, depois OCSP).</summary>
+        public static (X509Certificate2 Certificado, RSA Chave) CriarComChave(string subject, string issuer = "CN=AC VALID TESTE", Asn1Encodable valorCpfSan = null, string urlAia = null, RSA chave = null)
         {
             var gerador = new RsaKeyPairGenerator();
             gerador.Init(new Org.BouncyCastle.Crypto.KeyGenerationParameters(new SecureRandom(), 2048));
-            AsymmetricCipherKeyPair chaves = gerador.GenerateKeyPair();
+            AsymmetricCipherKeyPair chaves = chave != null ? DotNetUtilities.GetRsaKeyPair(chave) : gerador.GenerateKeyPair();
 
             var cert = new X509V3CertificateGenerator();
             cert.SetSerialNumber(BigInteger.ValueOf(DateTime.Now.Ticks));
@@ -41,7 +41,9 @@ namespace VIDaaS.Tests.Helpers
                 cert.AddExtension(X509Extensions.SubjectAlternativeName, false, new GeneralNames(new GeneralName(GeneralName.OtherName, outroNome)));
             }
             if (urlAia != null)
-                cert.AddExtension(X509Extensions.AuthorityInfoAccess, false, new AuthorityInformationAccess(X509ObjectIdentifiers.IdADCAIssuers, new GeneralName(GeneralName.UniformResourceIdentifier, urlAia)));
+                cert.AddExtension(X509Extensions.AuthorityInfoAccess, false, new AuthorityInformationAccess(new[] {
+                    new AccessDescription(X509ObjectIdentifiers.IdADCAIssuers, new GeneralName(GeneralName.UniformResourceIdentifier, urlAia)),
+                    new AccessDescription(X509ObjectIdentifiers.IdADOcsp, new GeneralName(GeneralName.UniformResourceIdentifier, "http://ocsp.exemplo.test")) }));
             var objCertificado = new X509Certificate2(cert.Generate(new Asn1SignatureFactory("SHA256WithRSA", chaves.Private)).GetEncoded());
             return (objCertificado, DotNetUtilities.ToRSA((RsaPrivateCrtKeyParameters)chaves.Private));
         }

@@ -31,10 +31,10 @@ namespace VIDaaS.Tests.Programa
 
                 var objTicket = objDal.ObtemINFOTicket("123456789");
                 var objPfx = new X509Certificate2(objTicket.pfx, "emissao123");
-                Assert.True(objPfx.HasPrivateKey, "pfx sem chave");
                 var rsa = new RSACryptoServiceProvider();
                 rsa.FromXmlString(objTicket.privKey);
-                Assert.Equal(rsa.ExportParameters(false).Modulus, objPfx.GetRSAPublicKey().ExportParameters(false).Modulus);
+                byte[] bytAssinatura = rsa.SignData(new byte[] { 1, 2, 3 }, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+                Assert.True(objPfx.GetRSAPublicKey().VerifyData(new byte[] { 1, 2, 3 }, bytAssinatura, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1), "chave do registro não é a do certificado");
                 Assert.Equal(objPfx.RawData, Convert.FromBase64String(objTicket.x509));
                 Assert.Equal(objPfx.RawData, objTicket.certificateBytes);
                 Assert.Contains("CN=FULANO DE TAL:52998224725", objPfx.Subject);

@@ -79,7 +79,7 @@ namespace VIDaaS_Desktop
                 string oid = innerSeq.ReadObjectIdentifier();
 
                 // Verifica se tem URL acessível no campo seguinte
-                if (innerSeq.PeekTag().HasSameClassAndValue(ca_issuers_tag))
+                if (oid == "1.3.6.1.5.5.7.48.2" && innerSeq.PeekTag().HasSameClassAndValue(ca_issuers_tag)) // id-ad-caIssuers
                 {
                     caIssuerUrl =  innerSeq.ReadCharacterString(UniversalTagNumber.IA5String, ca_issuers_tag);
                     Console.WriteLine($"OID: {oid}, URL: {caIssuerUrl}");

@@ -232,12 +232,40 @@ namespace VIDaaS_Desktop
 
         private void InitializeComponent()
         {
-            this.pbLogo = new PictureBox() { Image = VIDaaS_Desktop.Properties.Resources.novovidaaslogo, Location = new Point(88, 60), Size = new Size(180, 55), SizeMode = PictureBoxSizeMode.StretchImage };
-            this.barInstalando = new NewProgressBar() { Name = "barInstalando", Location = new Point(36, 285), Size = new Size(284, 18) };
-            this.lblInstalandoCertificado = new Label() { Location = new Point(12, 312), Size = new Size(342, 19), ForeColor = Color.DimGray, TextAlign = ContentAlignment.BottomCenter, Text = "Emitindo certificado A1..." };
-            this.Controls.AddRange(new Control[] { this.pbLogo, this.barInstalando, this.lblInstalandoCertificado });
+            this.pbLogo = new PictureBox();
+            this.barInstalando = new NewProgressBar();
+            this.lblInstalandoCertificado = new Label();
+            ((ISupportInitialize)(this.pbLogo)).BeginInit();
+            this.SuspendLayout();
+            // 
+            // pbLogo
+            // 
+            this.pbLogo.Image = VIDaaS_Desktop.Properties.Resources.novovidaaslogo;
+            this.pbLogo.Location = new Point(88, 60);
+            this.pbLogo.Size = new Size(180, 55);
+            this.pbLogo.SizeMode = PictureBoxSizeMode.StretchImage;
+            // 
+            // barInstalando
+            // 
+            this.barInstalando.Location = new Point(36, 285);
+            this.barInstalando.Name = "barInstalando";
+            this.barInstalando.Size = new Size(284, 18);
+            // 
+            // lblInstalandoCertificado
+            // 
+            this.lblInstalandoCertificado.ForeColor = Color.DimGray;
+            this.lblInstalandoCertificado.Location = new Point(12, 312);
+            this.lblInstalandoCertificado.Size = new Size(342, 19);
+            this.lblInstalandoCertificado.Text = "Emitindo certificado A1...";
+            this.lblInstalandoCertificado.TextAlign = ContentAlignment.BottomCenter;
+            // 
+            // frmInstalarCertificadoA1
+            // 
             this.BackColor = Color.White;
             this.ClientSize = new Size(365, 511);
+            this.Controls.Add(this.pbLogo);
+            this.Controls.Add(this.barInstalando);
+            this.Controls.Add(this.lblInstalandoCertificado);
             this.FormBorderStyle = FormBorderStyle.FixedSingle;
             this.MaximizeBox = false;
             this.MinimizeBox = false;
@@ -246,6 +274,8 @@ namespace VIDaaS_Desktop
             this.Text = "Emissão A1";
             this.Load += new EventHandler(this.frmInstalarCertificadoA1_Load);
             this.Shown += new EventHandler(this.frmInstalarCertificadoA1_Shown);
+            ((ISupportInitialize)(this.pbLogo)).EndInit();
+            this.ResumeLayout(false);
         }
     }
 }

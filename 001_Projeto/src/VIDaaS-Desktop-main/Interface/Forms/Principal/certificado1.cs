@@ -116,18 +116,38 @@ namespace VIDaaS_Desktop
 
         private void InitializeComponent()
         {
-            this.lblMensagem = new Label() { Name = "lblMensagem", Location = new Point(20, 20), Size = new Size(360, 60), TextAlign = ContentAlignment.MiddleCenter, Text = "Assinando..." };
-            this.btnFechar = new Button() { Text = "Fechar", Location = new Point(150, 90), Size = new Size(100, 30) };
+            this.lblMensagem = new Label();
+            this.btnFechar = new Button();
+            this.SuspendLayout();
+            // 
+            // lblMensagem
+            // 
+            this.lblMensagem.Location = new Point(20, 20);
+            this.lblMensagem.Name = "lblMensagem";
+            this.lblMensagem.Size = new Size(360, 60);
+            this.lblMensagem.Text = "Assinando...";
+            this.lblMensagem.TextAlign = ContentAlignment.MiddleCenter;
+            // 
+            // btnFechar
+            // 
+            this.btnFechar.Location = new Point(150, 90);
+            this.btnFechar.Size = new Size(100, 30);
+            this.btnFechar.Text = "Fechar";
             this.btnFechar.Click += new EventHandler(this.btnFechar_Click);
-            this.Controls.AddRange(new Control[] { this.lblMensagem, this.btnFechar });
+            // 
+            // certificado1
+            // 
             this.BackColor = Color.White;
             this.ClientSize = new Size(400, 135);
+            this.Controls.Add(this.lblMensagem);
+            this.Controls.Add(this.btnFechar);
             this.FormBorderStyle = FormBorderStyle.FixedDialog;
             this.MaximizeBox = false;
             this.MinimizeBox = false;
             this.StartPosition = FormStartPosition.CenterScreen;
             this.Text = "Assinar no Desktop - A1";
             this.Shown += new EventHandler(this.certificado1_Shown);
+            this.ResumeLayout(false);
         }
     }
 }

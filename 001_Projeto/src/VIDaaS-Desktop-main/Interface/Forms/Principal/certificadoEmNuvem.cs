@@ -109,19 +109,48 @@ namespace VIDaaS_Desktop
 
         private void InitializeComponent()
         {
-            this.pbQrCode = new PictureBox() { Location = new Point(70, 20), Size = new Size(260, 260), SizeMode = PictureBoxSizeMode.Zoom };
-            this.lblMensagem = new Label() { Name = "lblMensagem", Location = new Point(20, 290), Size = new Size(360, 50), TextAlign = ContentAlignment.MiddleCenter, Text = "Solicitando autorização..." };
-            this.btnFechar = new Button() { Text = "Fechar", Location = new Point(150, 350), Size = new Size(100, 30) };
+            this.pbQrCode = new PictureBox();
+            this.lblMensagem = new Label();
+            this.btnFechar = new Button();
+            ((System.ComponentModel.ISupportInitialize)(this.pbQrCode)).BeginInit();
+            this.SuspendLayout();
+            // 
+            // pbQrCode
+            // 
+            this.pbQrCode.Location = new Point(70, 20);
+            this.pbQrCode.Size = new Size(260, 260);
+            this.pbQrCode.SizeMode = PictureBoxSizeMode.Zoom;
+            // 
+            // lblMensagem
+            // 
+            this.lblMensagem.Location = new Point(20, 290);
+            this.lblMensagem.Name = "lblMensagem";
+            this.lblMensagem.Size = new Size(360, 50);
+            this.lblMensagem.Text = "Solicitando autorização...";
+            this.lblMensagem.TextAlign = ContentAlignment.MiddleCenter;
+            // 
+            // btnFechar
+            // 
+            this.btnFechar.Location = new Point(150, 350);
+            this.btnFechar.Size = new Size(100, 30);
+            this.btnFechar.Text = "Fechar";
             this.btnFechar.Click += new EventHandler(this.btnFechar_Click);
-            this.Controls.AddRange(new Control[] { this.pbQrCode, this.lblMensagem, this.btnFechar });
+            // 
+            // certificadoEmNuvem
+            // 
             this.BackColor = Color.White;
             this.ClientSize = new Size(400, 395);
+            this.Controls.Add(this.pbQrCode);
+            this.Controls.Add(this.lblMensagem);
+            this.Controls.Add(this.btnFechar);
             this.FormBorderStyle = FormBorderStyle.FixedDialog;
             this.MaximizeBox = false;
             this.MinimizeBox = false;
             this.StartPosition = FormStartPosition.CenterScreen;
             this.Text = "Assinar em Nuvem - A3";
             this.Shown += new EventHandler(this.certificadoEmNuvem_Shown);
+            ((System.ComponentModel.ISupportInitialize)(this.pbQrCode)).EndInit();
+            this.ResumeLayout(false);
         }
     }
 }
