@@ -50,6 +50,12 @@ namespace VIDaaS.Tests.BLL
             Assert.Equal("52998224725", objBLL.ObterCPFCNPJDoCertificate(certOctetos));
             Assert.Equal("52998224725", objBLL.ObterCPFCNPJDoCertificate(certUtf8));
             Assert.Null(BLLGerenciarCertificado.ExtrairCpfViaSAN(CertificadoTeste.Criar("CN=SEM SAN")));
+
+            // outro nome alternativo antes do CPF, como nos certificados de empresa
+            Assert.Equal(strValor, BLLGerenciarCertificado.ExtrairCpfViaSAN(CertificadoTeste.Criar("OU=A1, CN=EMPRESA:SEM CPF", valorCpfSan: new DerOctetString(Encoding.ASCII.GetBytes(strValor)), outroNomeSan: "FULANO DE TAL")));
+            // CN sem ":" (o CPF só nos nomes alternativos)
+            Assert.Equal("52998224725", objBLL.ObterCPFCNPJDoCertificate(CertificadoTeste.Criar("OU=A1, CN=FULANO DE TAL", valorCpfSan: new DerUtf8String(strValor))));
+            Assert.Equal(string.Empty, objBLL.ObterCPFCNPJDoSubjectCertificado("CN=FULANO DE TAL, OU=A1"));
         }
     }
 }

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
-using System.Threading;
 using VIDaaS.Tests.Helpers;
 using Xunit;
 
@@ -24,19 +23,22 @@ namespace VIDaaS.Tests.BLL
         [Fact]
         public void Registro_da_aplicacao_guarda_o_client_id()
         {
-            string strClientId = BLLGlobal.Instance.ClientId, strSecret = BLLGlobal.Instance.ClientSecret;
+            string strClientId = BLLGlobal.Instance.ClientId, strSecret = BLLGlobal.Instance.ClientSecret, strUrlVidas = BLLGlobal.Instance.UrlVidas;
             try
             {
-                new BLLAplicacao().BoRegistrarAplicacao();
-                for (int i = 0; i < 100 && BLLGlobal.Instance.ClientId == strClientId; i++)
-                    Thread.Sleep(100);
+                new BLLAplicacao().BoRegistrarAplicacao().Wait();
                 Assert.NotEqual(strClientId, BLLGlobal.Instance.ClientId);
                 Assert.False(string.IsNullOrEmpty(BLLGlobal.Instance.ClientSecret));
+
+                // a falha do registro chega a quem o chamou
+                BLLGlobal.Instance.UrlVidas = "http://127.0.0.1:1/v0/";
+                Assert.Throws<AggregateException>(() => new BLLAplicacao().BoRegistrarAplicacao().Wait());
             }
             finally
             {
                 BLLGlobal.Instance.ClientId = strClientId;
                 BLLGlobal.Instance.ClientSecret = strSecret;
+                BLLGlobal.Instance.UrlVidas = strUrlVidas;
             }
         }
 
@@ -55,6 +57,25 @@ namespace VIDaaS.Tests.BLL
         }
 
         [Fact]
+        public void QR_code_de_servidor_fora_da_rede_local_vem_pelo_proxy_manual()
+        {
+            new DAL.DALProxy().RemoverConfiguracaoProxy();
+            new BLLProxy().InserirConfiguracaoProxy(new INFOProxy() { IdProxy = Guid.NewGuid().ToString(), IsProxyManual = true, HTTP = "127.0.0.1", Porta = "5080", NaoUtilizarProxyEnderecos = "intranet.example" });
+            string strUrlTrustedServices = BLLGlobal.Instance.UrlTrustedServices;
+            BLLGlobal.Instance.UrlTrustedServices = "http://certificado.vidaas.example/"; // alcançável só pelo proxy (o stand-in responde por ele)
+            try
+            {
+                var objQrCode = new BLLAutorizacaoUsoChave().BoSolicitarAutorizacaoUsoChavePrivada(ServidorTeste.Cpf, INFOEnum.TIPO_AUTENTICACAO.ASSINATURA_DIGITAL, ServidorTeste.Alias, null).Result;
+                Assert.NotNull(objQrCode);
+                Assert.StartsWith("Redirect target certificado.vidaas.example/trusted-services/authorizations/qrcodes", Encoding.UTF8.GetString(objQrCode.Item2));
+            }
+            finally
+            {
+                BLLGlobal.Instance.UrlTrustedServices = strUrlTrustedServices;
+            }
+        }
+
+        [Fact]
         public void Token_de_sessao_fica_em_cache_para_o_certificado()
         {
             var objAutorizacao = new BLLAutorizacaoUsoChave();
@@ -62,9 +83,14 @@ namespace VIDaaS.Tests.BLL
             string strCodigo = objAutorizacao.BoVerificarObterCodigoAutorizacao(objQrCode.Item1).Result;
 
             var objBLLToken = new BLLGerenciarTokenAutorizacao();
-            var objToken = objBLLToken.BoObterTokenAutorizacao(objBLLToken.CriarSolicitacaoToken(strCodigo), "FP-SESSAO").Result.ObjInfoTokenAutorizacaoParametro;
+            var objSolicitacao = objBLLToken.CriarSolicitacaoToken(strCodigo);
+            var objToken = objBLLToken.BoObterTokenAutorizacao(objSolicitacao, "FP-SESSAO").Result.ObjInfoTokenAutorizacaoParametro;
             Assert.Equal(objToken.AccessToken, objBLLToken.ObterTokenAutorizacaoValido("FP-SESSAO").AccessToken);
             objBLLToken.RemoverTokenAutorizacao("FP-SESSAO");
+
+            // cada autorização tem o seu code_verifier PKCE
+            objAutorizacao.BoSolicitarAutorizacaoUsoChavePrivada(ServidorTeste.Cpf, INFOEnum.TIPO_AUTENTICACAO.ASSINATURA_DIGITAL, ServidorTeste.Alias, null).Wait();
+            Assert.NotEqual(objSolicitacao.CodeVerifier, objBLLToken.CriarSolicitacaoToken(strCodigo).CodeVerifier);
         }
 
         [Fact]

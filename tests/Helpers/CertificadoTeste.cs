@@ -16,13 +16,14 @@ namespace VIDaaS.Tests.Helpers
     /// <summary>Cria certificados de teste (Mono não tem CertificateRequest).</summary>
     public static class CertificadoTeste
     {
-        public static X509Certificate2 Criar(string subject, string issuer = "CN=AC VALID TESTE", Asn1Encodable valorCpfSan = null)
+        /// <summary>Com valorCpfSan, o nome alternativo ICP-Brasil do CPF (2.16.76.1.3.1); com outroNomeSan, antes dele um outro (2.16.76.1.3.2, nome do responsável).</summary>
+        public static X509Certificate2 Criar(string subject, string issuer = "CN=AC VALID TESTE", Asn1Encodable valorCpfSan = null, string outroNomeSan = null)
         {
-            return CriarComChave(subject, issuer, valorCpfSan).Certificado;
+            return CriarComChave(subject, issuer, valorCpfSan, outroNomeSan: outroNomeSan).Certificado;
         }
 
         /// <summary>Certificado e a sua chave (RSA do .NET, nova ou a dada); com urlAia, a extensão Authority Information Access (caIssuers, depois OCSP).</summary>
-        public static (X509Certificate2 Certificado, RSA Chave) CriarComChave(string subject, string issuer = "CN=AC VALID TESTE", Asn1Encodable valorCpfSan = null, string urlAia = null, RSA chave = null)
+        public static (X509Certificate2 Certificado, RSA Chave) CriarComChave(string subject, string issuer = "CN=AC VALID TESTE", Asn1Encodable valorCpfSan = null, string urlAia = null, RSA chave = null, string outroNomeSan = null)
         {
             var gerador = new RsaKeyPairGenerator();
             gerador.Init(new Org.BouncyCastle.Crypto.KeyGenerationParameters(new SecureRandom(), 2048));
@@ -38,7 +39,9 @@ namespace VIDaaS.Tests.Helpers
             if (valorCpfSan != null)
             {
                 var outroNome = new DerSequence(new DerObjectIdentifier("2.16.76.1.3.1"), new DerTaggedObject(true, 0, valorCpfSan));
-                cert.AddExtension(X509Extensions.SubjectAlternativeName, false, new GeneralNames(new GeneralName(GeneralName.OtherName, outroNome)));
+                var nomeAntes = new DerSequence(new DerObjectIdentifier("2.16.76.1.3.2"), new DerTaggedObject(true, 0, new DerUtf8String(outroNomeSan ?? "")));
+                cert.AddExtension(X509Extensions.SubjectAlternativeName, false, outroNomeSan == null ? new GeneralNames(new GeneralName(GeneralName.OtherName, outroNome))
+                    : new GeneralNames(new[] { new GeneralName(GeneralName.OtherName, nomeAntes), new GeneralName(GeneralName.OtherName, outroNome) }));
             }
             if (urlAia != null)
                 cert.AddExtension(X509Extensions.AuthorityInfoAccess, false, new AuthorityInformationAccess(new[] {

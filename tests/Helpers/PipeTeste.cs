@@ -3,6 +3,7 @@ using System.IO;
 using System.IO.Pipes;
 using System.Reflection;
 using System.Text;
+using System.Threading;
 using VIDaaS_Desktop;
 
 namespace VIDaaS.Tests.Helpers
@@ -17,7 +18,8 @@ namespace VIDaaS.Tests.Helpers
             typeof(principal).Assembly.GetType("VIDaaS_Desktop.Program").GetField("frmPrincipal", BindingFlags.Public | BindingFlags.Static).SetValue(null, frm);
         }
 
-        public static string Enviar(string strJson)
+        /// <summary>Envia a requisição (em duas escritas, com uma pausa entre elas, quando blnEmDuasPartes) e devolve a resposta.</summary>
+        public static string Enviar(string strJson, bool blnEmDuasPartes = false)
         {
             lock (typeof(PipeTeste))
             {
@@ -31,7 +33,11 @@ namespace VIDaaS.Tests.Helpers
             {
                 pipe.Connect(10000);
                 byte[] bytPedido = Encoding.UTF8.GetBytes(strJson);
-                pipe.Write(bytPedido, 0, bytPedido.Length);
+                int intPrimeira = blnEmDuasPartes ? bytPedido.Length / 2 : bytPedido.Length;
+                pipe.Write(bytPedido, 0, intPrimeira);
+                pipe.Flush();
+                Thread.Sleep(blnEmDuasPartes ? 500 : 0);
+                pipe.Write(bytPedido, intPrimeira, bytPedido.Length - intPrimeira);
                 pipe.Flush();
                 using (var ms = new MemoryStream())
                 {

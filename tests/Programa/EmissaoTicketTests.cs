@@ -24,13 +24,13 @@ namespace VIDaaS.Tests.Programa
             var objDal = new DALTicket();
             try
             {
-                var ui = new InterfaceTeste(() => new frmInstalarCertificadoA1(Rectangle.Empty, "123456789", "emissao123", false));
+                var ui = new InterfaceTeste(() => new frmInstalarCertificadoA1(Rectangle.Empty, "123456789", "emissao?123", false));
                 var lstJanelas = ui.Encerrar(false);
                 Assert.True(lstJanelas.Any(j => j.Contains("Certificado A1 emitido com sucesso!")), string.Join(" / ", lstJanelas));
                 Assert.True(((frmInstalarCertificadoA1)ui.Janela).success, "sem sucesso");
 
                 var objTicket = objDal.ObtemINFOTicket("123456789");
-                var objPfx = new X509Certificate2(objTicket.pfx, "emissao123");
+                var objPfx = new X509Certificate2(objTicket.pfx, "emissao?123");
                 var rsa = new RSACryptoServiceProvider();
                 rsa.FromXmlString(objTicket.privKey);
                 byte[] bytAssinatura = rsa.SignData(new byte[] { 1, 2, 3 }, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
@@ -39,7 +39,7 @@ namespace VIDaaS.Tests.Programa
                 Assert.Equal(objPfx.RawData, objTicket.certificateBytes);
                 Assert.Contains("CN=FULANO DE TAL:52998224725", objPfx.Subject);
 
-                ui = new InterfaceTeste(() => new frmInstalarCertificadoA1(Rectangle.Empty, "123456789", "emissao123", false));
+                ui = new InterfaceTeste(() => new frmInstalarCertificadoA1(Rectangle.Empty, "123456789", "emissao?123", false));
                 ui.Encerrar(false);
                 Assert.True(((frmInstalarCertificadoA1)ui.Janela).success);
                 var objReusado = objDal.ObtemINFOTicket("123456789");

@@ -64,6 +64,8 @@ namespace VIDaaS.Tests.Programa
             var ui = AbrirPrincipal();
             Escolher(ui, null);
             Assert.True(InterfaceTeste.Esperar(() => ui.Janelas().Count == 1, 20));
+            System.Threading.Thread.Sleep(1000); // o clique termina depois que o alerta fecha
+            Assert.Equal(1, ui.Janela.Opacity); // a janela continua à vista para a escolha
             Escolher(ui, "rb_certificadoA1");
             Assert.True(InterfaceTeste.Esperar(() => ui.Janelas().Count == 2, 20));
             Escolher(ui, "rb_certificadoEmNuvem");
@@ -144,8 +146,10 @@ namespace VIDaaS.Tests.Programa
         {
             using (var objStore = new X509Store(StoreName.My, StoreLocation.CurrentUser))
                 objStore.Open(OpenFlags.ReadWrite); // no Windows o repositório do usuário sempre existe; no Mono, só depois de aberto para escrita
-            string strResposta = PipeTeste.Enviar(JsonConvert.SerializeObject(new INFONamedPipe() { ACAONamedPipe = 1, Thumbprint = "0000000000000000000000000000000000000000", ValorBase64 = "AAAA" }));
-            Assert.Equal("Não foi possível obter o CPF a partir do certificado digital. Tente novamente!", strResposta);
+            string strJson = JsonConvert.SerializeObject(new INFONamedPipe() { ACAONamedPipe = 1, Thumbprint = "0000000000000000000000000000000000000000", ValorBase64 = "AAAA" });
+            Assert.Equal("Não foi possível obter o CPF a partir do certificado digital. Tente novamente!", PipeTeste.Enviar(strJson));
+            // a requisição que chega em duas leituras é lida inteira
+            Assert.Equal("Não foi possível obter o CPF a partir do certificado digital. Tente novamente!", PipeTeste.Enviar(strJson, true));
         }
     }
 }

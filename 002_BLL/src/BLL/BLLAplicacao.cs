@@ -16,7 +16,7 @@ namespace BLL
         /// Método responsável por realizar o registro da aplicação para obtenção do ClientId.
         /// </summary>
         /// <returns></returns>
-        public async void BoRegistrarAplicacao()
+        public async Task BoRegistrarAplicacao()
         {
             try
             {

@@ -1,4 +1,5 @@
 using INFO;
+using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json;
 using RestSharp;
 using System;
@@ -6,6 +7,8 @@ using System.IdentityModel.Tokens.Jwt;
 using System.IO;
 using System.Net;
 using System.Net.Security;
+using System.Security.Cryptography;
+using System.Text;
 using System.Threading.Tasks;
 
 namespace BLL
@@ -45,7 +48,12 @@ namespace BLL
                     restRequest.AddParameter("client_id", BLLGlobal.Instance.ClientId); // Define o ClientId da aplicação.
                     restRequest.AddParameter("redirect_uri", "http://www.empresa.example"); // redirect_uri: Uri para receber o resultado JWT
                     restRequest.AddParameter("state", ""); // Estado de transação entre as partes. 
-                    restRequest.AddParameter("code_challenge", "E9Melhoa2OwvFrEMTJguCHaoeK1t8URWbuGJSstw-cM"); // Desafio PKCE para verificação contra o parâmetro "code_verifier".
+                    byte[] bytCodeVerifier = new byte[32];
+                    using (RandomNumberGenerator objAleatorio = RandomNumberGenerator.Create())
+                        objAleatorio.GetBytes(bytCodeVerifier);
+                    BLLGlobal.Instance.CodeVerifier = Base64UrlEncoder.Encode(bytCodeVerifier); // "code_verifier" novo a cada autorização, enviado na troca do código pelo token.
+                    using (SHA256 objSha256 = SHA256.Create())
+                        restRequest.AddParameter("code_challenge", Base64UrlEncoder.Encode(objSha256.ComputeHash(Encoding.ASCII.GetBytes(BLLGlobal.Instance.CodeVerifier)))); // Desafio PKCE para verificação contra o parâmetro "code_verifier".
                     restRequest.AddParameter("code_challenge_method", "S256"); // O método utilizado para derivar o desafio com o "code_verifier". Nesta versão somente o método S256 é suportado.
                     restRequest.AddParameter("login_hint", cpfcnpj); // Solicita o CPF/CNPJ associado ao Certificado Digital a ser consumido.
 
@@ -87,6 +95,8 @@ namespace BLL
                                 {
 									throw new InvalidOperationException("ProxyAuthenticationRequired");
 								}
+                                else
+                                    throw new InvalidOperationException(JsonConvert.DeserializeObject<string>(response.Content));
                             }
                             else
                             {
@@ -125,16 +135,16 @@ namespace BLL
 					{
 						if (objBLLProxyRetorno.IsProxySistema)
 						{
-							client.Proxy = WebRequest.GetSystemWebProxy();
+							request.Proxy = WebRequest.GetSystemWebProxy();
 							if (!string.IsNullOrEmpty(objBLLProxyRetorno.Usuario) && !string.IsNullOrEmpty(objBLLProxyRetorno.Senha))
-								client.Proxy.Credentials = new NetworkCredential(BLL.Criptografia.Criptografia.DecryptString(objBLLProxyRetorno.Usuario, BLL.Criptografia.Criptografia.Key, BLL.Criptografia.Criptografia.IV), BLL.Criptografia.Criptografia.DecryptString(objBLLProxyRetorno.Senha, BLL.Criptografia.Criptografia.Key, BLL.Criptografia.Criptografia.IV));
+								request.Proxy.Credentials = new NetworkCredential(BLL.Criptografia.Criptografia.DecryptString(objBLLProxyRetorno.Usuario, BLL.Criptografia.Criptografia.Key, BLL.Criptografia.Criptografia.IV), BLL.Criptografia.Criptografia.DecryptString(objBLLProxyRetorno.Senha, BLL.Criptografia.Criptografia.Key, BLL.Criptografia.Criptografia.IV));
 							else
-								client.Proxy.Credentials = CredentialCache.DefaultNetworkCredentials;
+								request.Proxy.Credentials = CredentialCache.DefaultNetworkCredentials;
 						}
 						else if (objBLLProxyRetorno.IsProxyManual)
 						{
                             // Preparando a porta correta
-							int intPortManual = short.Parse(objBLLProxyRetorno.Porta);
+							int intPortManual = int.Parse(objBLLProxyRetorno.Porta);
 							string strHTTPNew = objBLLProxyRetorno.HTTP.Replace("http://", "");
 
 							WebProxy proxy = new WebProxy(strHTTPNew, intPortManual);
@@ -151,14 +161,14 @@ namespace BLL
 							if (objBLLProxyRetorno.NaoUtilizarProxyEnderecos != null)
 							{
 								string listaURIs = objBLLProxyRetorno.NaoUtilizarProxyEnderecos;
-								foreach (var uri in listaURIs)
+								foreach (var uri in listaURIs.Split(';'))
 								{
 									proxy.BypassArrayList.Add(uri);
 								}
 							}
 
-							client.Proxy = proxy;
-							client.Timeout = 20000;
+							request.Proxy = proxy;
+							request.Timeout = 20000;
 						}						
 					}
 					
@@ -190,7 +200,7 @@ namespace BLL
                     if (BLLGlobal.Instance.GravaLogCompleto.Equals("Y"))
                         BLLGlobal.LOG.Error(" Classe:  BLLAutorizacaoUsoChave --> Método: BoSolicitarAutorizacaoUsoChavePrivada --> Erro: " + ex.Message);
 
-                    if (ex.Message == "ProxyAuthenticationRequired" ||  ex.Message.Contains("authenticationrequired"))
+                    if (ex.Message == "ProxyAuthenticationRequired" ||  ex.Message.ToLower().Replace(" ", "").Contains("authenticationrequired"))
 						TokenImagemQRCode = new Tuple<string, byte[]>("ProxyAuthenticationRequired", new byte[] { });
 					else
 						TokenImagemQRCode = null;

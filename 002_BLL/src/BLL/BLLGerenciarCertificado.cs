@@ -119,16 +119,17 @@ namespace BLL
                             Alias = objCertificadoComDataMaisRecente.Alias,
                             Certificado = objCertificadoComDataMaisRecente.Certificado
                         };
-                        objDalCertificado.InserirCertificado(objItemNovo);
-
                         // Libera a memória alocada
                         if (privateKeyProvInfoPtr != IntPtr.Zero)
                         {
                             Marshal.FreeHGlobal(privateKeyProvInfoPtr);
                         }
+
+                        objDalCertificado.InserirCertificado(objItemNovo);
                     }
                     else
                     {
+                        Marshal.FreeHGlobal(privateKeyProvInfoPtr);
                         throw new Exception("Não foi possível inserir o certificado.");
                     }
                 }
@@ -180,7 +181,7 @@ namespace BLL
                     // Estrutura com as informações de provedor criptográfico
                     CRYPT_KEY_PROV_INFO objKeyProviderInfo = new CRYPT_KEY_PROV_INFO
                     {
-                        ProvName = "Valid Cryptographic Provider",
+                        ProvName = provider == INFOEnum.TIPO_SERVICE_PROVIDER.CSP ? "Valid Cryptographic Provider" : "VALID Key Storage Provider",
                         ContainerName = nomeChave,
                         ProvType = provider == INFOEnum.TIPO_SERVICE_PROVIDER.CSP ? 1u : 0u, // Diferença para provider CSP e CNG
                         Flags = 0,
@@ -197,10 +198,12 @@ namespace BLL
 
                     if (CertSetCertificateContextProperty(ptrCertificateHandle, CERT_KEY_PROV_INFO_PROP_ID, 0, privateKeyProvInfoPtr))
                     {
+                        Marshal.FreeHGlobal(privateKeyProvInfoPtr);
                         isSucesso = true;
                     }
                     else
                     {
+                        Marshal.FreeHGlobal(privateKeyProvInfoPtr);
                         throw new Exception("Não foi possível inserir o certificado.");
                     }
                 }
@@ -685,7 +688,7 @@ namespace BLL
                 var splitedsubject = certificado.Subject.Split(',');
                 foreach (string str in splitedsubject)
                 {
-                    if (str.Contains("CN="))
+                    if (str.Contains("CN=") && str.Contains(":"))
                     {
                         cpfCnpj = str.Split(':')[1];
                     }
@@ -723,7 +726,7 @@ namespace BLL
                 var splitedsubject = certificado.Subject.Split(',');
                 foreach (string str in splitedsubject)
                 {
-                    if (str.Contains("CN="))
+                    if (str.Contains("CN=") && str.Contains(":"))
                     {
                         cpfCnpj = str.Split(':')[1];
                     }
@@ -748,7 +751,7 @@ namespace BLL
                 var splitedsubject = subject.Split(',');
                 foreach (string str in splitedsubject)
                 {
-                    if (str.Contains("CN="))
+                    if (str.Contains("CN=") && str.Contains(":"))
                     {
                         cpfCnpj = str.Split(':')[1];
                     }
@@ -859,6 +862,7 @@ namespace BLL
                 }
                 else
                 {
+                    otherName.ReadEncodedValue(); // o valor [0] de outro tipo de nome
                     otherName.ThrowIfNotEmpty();
                 }
             }

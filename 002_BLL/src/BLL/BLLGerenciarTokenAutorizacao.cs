@@ -26,7 +26,7 @@ namespace BLL
                 ClientSecret = BLLGlobal.Instance.ClientSecret,
                 CodigoAutorizacao = codigoAutorizacao,
                 RedirectUri = "http://www.empresa.example",
-                CodeVerifier = "dBjftJeZ4CVP-mB92K27uhbUJU1p1r_wW1gFWFOEjXk"
+                CodeVerifier = BLLGlobal.Instance.CodeVerifier
             };
         }
 

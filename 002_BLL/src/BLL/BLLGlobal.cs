@@ -58,6 +58,7 @@ namespace BLL
         public string ClientSecret { get; set; }
         public string TokenAcesso { get; set; }
         public string DescricaoAplicacao { get; set; }
+        public string CodeVerifier { get; set; }
         public long TempoEspera { get; set; }
         public string UrlEmissorAutenticacao { get; set; }
         public string UrlEmissorRA { get; set; }

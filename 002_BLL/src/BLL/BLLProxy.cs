@@ -34,7 +34,7 @@ namespace BLL
                 }
                 else if (objInfoProxy.IsProxyManual)
                 {
-                    WebProxy proxy = new WebProxy(objInfoProxy.HTTP.Replace("http://", ""), short.Parse(objInfoProxy.Porta));
+                    WebProxy proxy = new WebProxy(objInfoProxy.HTTP.Replace("http://", ""), int.Parse(objInfoProxy.Porta));
 
                     if (objInfoProxy.IsAutenticacaoProxy && !string.IsNullOrEmpty(objInfoProxy.Usuario))
                         proxy.Credentials = ObterCredencial(objInfoProxy);

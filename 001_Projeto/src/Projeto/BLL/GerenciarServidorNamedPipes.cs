@@ -59,6 +59,7 @@ namespace BLL
                                 if (!server.IsConnected)
                                 {
                                     if (BLLGlobal.Instance.GravaLogCompleto.Equals("Y")) BLLGlobal.LOG.Info($" Classe:  GerenciarServidorNamedPipes() --> Aguardando conexão...");
+                                    try { server.Disconnect(); } catch (InvalidOperationException) { } // o cliente fechou o pipe sem que o servidor desconectasse: libera o pipe quebrado
                                     server.WaitForConnection();
                                     if (BLLGlobal.Instance.GravaLogCompleto.Equals("Y")) BLLGlobal.LOG.Info($" Classe:  GerenciarServidorNamedPipes() --> Cliente conectado com sucesso...");
                                 }
@@ -216,6 +217,7 @@ namespace BLL
             {
                 try
                 {
+                    MemoryStream objRecebidos = new MemoryStream();
                     while (true)
                     {
                         byte[] intReadBytes = new byte[100000];
@@ -223,8 +225,11 @@ namespace BLL
                         if (quantidadeBytesRead == 0)
                             break;
 
-                        string nomeArquivo = System.Text.Encoding.UTF8.GetString(intReadBytes, 0, quantidadeBytesRead);
-                        return nomeArquivo;
+                        // A requisição pode chegar em mais de uma leitura: junta os bytes até o JSON fechar
+                        objRecebidos.Write(intReadBytes, 0, quantidadeBytesRead);
+                        string nomeArquivo = System.Text.Encoding.UTF8.GetString(objRecebidos.ToArray());
+                        if (IsJsonCompleto(nomeArquivo))
+                            return nomeArquivo;
                     }
                 }
                 catch(Exception ex)
@@ -234,6 +239,24 @@ namespace BLL
 
 
                 return "";
+            }
+
+            /// <summary>
+            /// True quando as chaves e colchetes abertos fora de strings já se fecharam (ou o texto não abre nenhum).
+            /// </summary>
+            private static bool IsJsonCompleto(string strTexto)
+            {
+                int intProfundidade = 0;
+                bool blnString = false, blnEscape = false;
+                foreach (char c in strTexto)
+                {
+                    if (blnEscape) blnEscape = false;
+                    else if (blnString) { if (c == '\\') blnEscape = true; else if (c == '"') blnString = false; }
+                    else if (c == '"') blnString = true;
+                    else if (c == '{' || c == '[') intProfundidade++;
+                    else if ((c == '}' || c == ']') && --intProfundidade == 0) return true;
+                }
+                return intProfundidade == 0 && !blnString;
             }
 
             public int WriteString(string outString)

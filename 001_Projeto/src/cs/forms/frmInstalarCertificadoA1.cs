@@ -69,7 +69,7 @@ namespace VIDaaS_Desktop
                 // Reuso: o certificado já emitido para o ticket
                 if (infoTicket.token != null)
                 {
-                    var restClientToken = new RESTClient("application/json", BLL.BLLGlobal.Instance.UrlEmissorRequisicao + "ticket/" + ticket + "/token/" + infoTicket.token + "/passphrase/" + senha, "{}", "GET");
+                    var restClientToken = new RESTClient("application/json", BLL.BLLGlobal.Instance.UrlEmissorRequisicao + "ticket/" + ticket + "/token/" + infoTicket.token + "/passphrase/" + Uri.EscapeDataString(senha), "{}", "GET");
                     await restClientToken.SendRequestAsync();
 
                     if (restClientToken.Success)

@@ -109,7 +109,7 @@ namespace VIDaaS_Desktop
                 {
                     var restClientToken = new RESTClient(
                         "application/json",
-                        "https://request.emissor-certificados.example/v1/request/certificate/ticket/"+ticket+ "/token/" + infoTicket.token+ "/passphrase/"+ senha,
+                        "https://request.emissor-certificados.example/v1/request/certificate/ticket/"+ticket+ "/token/" + infoTicket.token+ "/passphrase/"+ Uri.EscapeDataString(senha),
                         "{}",
                         "GET");
 
@@ -140,8 +140,7 @@ namespace VIDaaS_Desktop
                             System.Diagnostics.Debug.WriteLine("REUSING, X509:" + cert);
 
                             var cngProvider = new CngProvider(provider);
-                            var cngKey = CngKey.Open(containerName, cngProvider, CngKeyOpenOptions.None);
-
+                            using (var cngKey = CngKey.Open(containerName, cngProvider, CngKeyOpenOptions.None))
                             using (var rsa = new RSACng(cngKey))
                             {
                                 certificate = PfxGenerator.LoadCertificateFromPem(cert, rsa, true);
@@ -175,8 +174,7 @@ namespace VIDaaS_Desktop
                     }
 
                     var cngProvider = new CngProvider(provider);
-                    var cngKey = CngKey.Open(containerName, cngProvider, CngKeyOpenOptions.None);
-
+                    using (var cngKey = CngKey.Open(containerName, cngProvider, CngKeyOpenOptions.None))
                     using (var rsa = new RSACng(cngKey))
                     {
                         System.Diagnostics.Debug.WriteLine("Par de chaves RSA-2048 instanciada com sucesso");
@@ -257,8 +255,6 @@ namespace VIDaaS_Desktop
                             return;
                         }
                     }
-
-                    cngKey.Dispose();
                 }
 
                 byte[] certBytes = certificate.Export(X509ContentType.Cert);
@@ -271,6 +267,7 @@ namespace VIDaaS_Desktop
                     } catch (Exception e)
                     {
                         System.Diagnostics.Debug.WriteLine("Erro: " + e.Message);
+                        throw;
                     }
                 }
                 else
@@ -285,6 +282,7 @@ namespace VIDaaS_Desktop
                     catch (Exception e)
                     {
                         System.Diagnostics.Debug.WriteLine("Erro: " + e.Message);
+                        throw;
                     }
                     
                 }
@@ -556,6 +554,7 @@ namespace VIDaaS_Desktop
             if (!CryptGetUserKey(hProv, AT_KEYEXCHANGE, out keyHandle))
             {
                 int err = Marshal.GetLastWin32Error();
+                CryptReleaseContext(hProv, 0);
                 throw new InvalidOperationException($"CryptGetUserKey falhou. Win32 error: 0x{err:X}");
             }
 
@@ -563,6 +562,8 @@ namespace VIDaaS_Desktop
             if (!CryptSetKeyParam(keyHandle, KP_CERTIFICATE, certDer, 0))
             {
                 int err = Marshal.GetLastWin32Error();
+                CryptDestroyKey(keyHandle);
+                CryptReleaseContext(hProv, 0);
                 throw new InvalidOperationException($"CryptSetKeyParam(KP_CERTIFICATE) falhou. Win32 error: 0x{err:X}");
             }
 

@@ -99,6 +99,7 @@ namespace DAL
                                 {
                                     collection.Insert(certificado);
                                     collection.EnsureIndex(x => x.Id, true);
+                                    lstCertificados.Add(certificado);
                                 }
 
                             }
@@ -169,11 +170,12 @@ namespace DAL
 
                     foreach (var item in lstCertificados)
                     {
-                        X509Certificate2 Certificado = new X509Certificate2(Encoding.UTF8.GetBytes(item.Certificado));
-
-                        if (Certificado.Thumbprint.Equals(thumbprint.ToUpper().Trim()))
+                        using (X509Certificate2 Certificado = new X509Certificate2(Encoding.UTF8.GetBytes(item.Certificado)))
                         {
-                            blnRetorno = collection.Delete(item.Id);
+                            if (Certificado.Thumbprint.Equals(thumbprint.ToUpper().Trim()))
+                            {
+                                blnRetorno = collection.Delete(item.Id);
+                            }
                         }
 
                     }

@@ -150,10 +150,11 @@ namespace DAL
             string strRetorno = string.Empty;
             try
             {
-                SHA256Managed hashMaker = new SHA256Managed();
-
-                byte[] hash = hashMaker.ComputeHash(Encoding.ASCII.GetBytes(ticket));
-                strRetorno = BitConverter.ToString(hash).Replace("-", "").ToLower();
+                using (SHA256Managed hashMaker = new SHA256Managed())
+                {
+                    byte[] hash = hashMaker.ComputeHash(Encoding.ASCII.GetBytes(ticket));
+                    strRetorno = BitConverter.ToString(hash).Replace("-", "").ToLower();
+                }
             }
             catch (Exception ex)
             {

@@ -14,14 +14,15 @@ namespace VIDaaS_Desktop
             r = new Rectangle();
             r = pButton.ClientRectangle;
 
-            GraphicsPath gp = new GraphicsPath();
+            using (GraphicsPath gp = new GraphicsPath())
+            {
+                gp.AddArc(r.X - 1, r.Y - 1, pCanto, pCanto, 180, 90);
+                gp.AddArc(r.X + r.Width - pCanto, r.Y - 1, pCanto, pCanto, 270, 90);
+                gp.AddArc(r.X + r.Width - pCanto, r.Y + r.Height - pCanto, pCanto, pCanto, 0, 90);
+                gp.AddArc(r.X - 1, r.Y + r.Height - pCanto, pCanto, pCanto, 90, 90);
 
-            gp.AddArc(r.X - 1, r.Y - 1, pCanto, pCanto, 180, 90);
-            gp.AddArc(r.X + r.Width - pCanto, r.Y - 1, pCanto, pCanto, 270, 90);
-            gp.AddArc(r.X + r.Width - pCanto, r.Y + r.Height - pCanto, pCanto, pCanto, 0, 90);
-            gp.AddArc(r.X - 1, r.Y + r.Height - pCanto, pCanto, pCanto, 90, 90);
-
-            pButton.Region = new Region(gp);
+                pButton.Region = new Region(gp);
+            }
         }
     }
 }

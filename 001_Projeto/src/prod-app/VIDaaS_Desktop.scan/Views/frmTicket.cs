@@ -307,6 +307,7 @@ namespace VIDaaS_Desktop
 
                 frmInstalarCertificadoA3 frmInstalarCertificadoA3 = new frmInstalarCertificadoA3(workingArea, txtTicket.Text, txtSenha.Text, provider, capi, capib);
                 frmInstalarCertificadoA3.ShowDialog();
+                frmInstalarCertificadoA3.Dispose();
                 if (frmInstalarCertificadoA3.success)
                 {
                     try
@@ -325,6 +326,7 @@ namespace VIDaaS_Desktop
             {
                 frmInstalarCertificadoA1 frmInstalarCertificado = new frmInstalarCertificadoA1(workingArea, txtTicket.Text, txtSenha.Text, chkKeychain.Checked);
                 frmInstalarCertificado.ShowDialog();
+                frmInstalarCertificado.Dispose();
                 if (frmInstalarCertificado.success)
                 {
                     try

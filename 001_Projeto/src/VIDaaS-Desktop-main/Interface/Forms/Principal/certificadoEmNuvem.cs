@@ -76,7 +76,8 @@ namespace VIDaaS_Desktop
             }
 
             using (MemoryStream ms = new MemoryStream(objQrCode.Item2))
-                pbQrCode.Image = new Bitmap(Image.FromStream(ms));
+            using (Image objImagem = Image.FromStream(ms))
+                pbQrCode.Image = new Bitmap(objImagem);
             lblMensagem.Text = "Leia o QR Code com o aplicativo VIDaaS para autorizar a assinatura.";
 
             string strCodigo = string.Empty;

@@ -68,11 +68,11 @@ namespace VIDaaS_Desktop
                     tipo = VIDaaSTipoAlerta.warning,
                     getClickOk = () =>
                     {
-                        visibilidadeEnabled(false);
+                        visibilidadeEnabled(true);
                     }
                 };
                 frm.ShowDialog();
-                visibilidadeEnabled(false);
+                visibilidadeEnabled(true);
             }
         }
 

@@ -64,7 +64,7 @@ namespace BLL.Criptografia
 
                     }
                 }
-                return retorno.Replace('\0', ' ').Trim();
+                return retorno.TrimEnd('\0');
             }
             catch (Exception Ex)
             {
