@@ -38,10 +38,9 @@ namespace VIDaaS.Tests.Helpers
             cert.SetPublicKey(chaves.Public);
             if (valorCpfSan != null)
             {
-                var outroNome = new DerSequence(new DerObjectIdentifier("2.16.76.1.3.1"), new DerTaggedObject(true, 0, valorCpfSan));
-                var nomeAntes = new DerSequence(new DerObjectIdentifier("2.16.76.1.3.2"), new DerTaggedObject(true, 0, new DerUtf8String(outroNomeSan ?? "")));
-                cert.AddExtension(X509Extensions.SubjectAlternativeName, false, outroNomeSan == null ? new GeneralNames(new GeneralName(GeneralName.OtherName, outroNome))
-                    : new GeneralNames(new[] { new GeneralName(GeneralName.OtherName, nomeAntes), new GeneralName(GeneralName.OtherName, outroNome) }));
+                var outroNome = new GeneralName(GeneralName.OtherName, new DerSequence(new DerObjectIdentifier("2.16.76.1.3.1"), new DerTaggedObject(true, 0, valorCpfSan)));
+                cert.AddExtension(X509Extensions.SubjectAlternativeName, false, new GeneralNames(outroNomeSan == null ? new[] { outroNome }
+                    : new[] { new GeneralName(GeneralName.OtherName, new DerSequence(new DerObjectIdentifier("2.16.76.1.3.2"), new DerTaggedObject(true, 0, new DerUtf8String(outroNomeSan)))), outroNome }));
             }
             if (urlAia != null)
                 cert.AddExtension(X509Extensions.AuthorityInfoAccess, false, new AuthorityInformationAccess(new[] {
