@@ -1,4 +1,5 @@
 using BLL;
+using System;
 using System.IO;
 using System.IO.Pipes;
 using System.Reflection;
@@ -26,6 +27,8 @@ namespace VIDaaS.Tests.Helpers
                 if (!blnIniciado)
                 {
                     GerenciarServidorNamedPipes.StartServer();
+                    // parado no fim, como Program.Main o para: a thread que espera conexão não segura o fim dos testes
+                    AppDomain.CurrentDomain.DomainUnload += (s, e) => GerenciarServidorNamedPipes.StopServer();
                     blnIniciado = true;
                 }
             }
