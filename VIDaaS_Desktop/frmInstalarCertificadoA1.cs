@@ -24,7 +24,7 @@ namespace VIDaaS_Desktop
         public bool success = false;
         private bool emitindo = false;
 
-        private NewProgressBar barInstalando;
+        private ProgressBar barInstalando;
         private Label lblInstalandoCertificado;
         private PictureBox pbLogo;
 
@@ -233,7 +233,7 @@ namespace VIDaaS_Desktop
         private void InitializeComponent()
         {
             this.pbLogo = new PictureBox();
-            this.barInstalando = new NewProgressBar();
+            this.barInstalando = new ProgressBar();
             this.lblInstalandoCertificado = new Label();
             ((ISupportInitialize)(this.pbLogo)).BeginInit();
             this.SuspendLayout();

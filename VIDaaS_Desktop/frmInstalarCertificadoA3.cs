@@ -26,7 +26,7 @@ namespace VIDaaS_Desktop
         private BLL.BLLGerenciarCertificado objBLLGerenciarCertificado = null;
         private bool emitindo = false;
 
-        private NewProgressBar barInstalando;
+        private ProgressBar barInstalando;
         private Label label2;
         private Label lblInstalandoCertificado;
         private PictureBox pbLogo;
@@ -665,7 +665,7 @@ namespace VIDaaS_Desktop
         private void InitializeComponent()
         {
             ComponentResourceManager resources = new ComponentResourceManager(typeof(frmInstalarCertificadoA3));
-            this.barInstalando = new NewProgressBar();
+            this.barInstalando = new ProgressBar();
             this.label2 = new Label();
             this.lblInstalandoCertificado = new Label();
             this.pbLogo = new PictureBox();
