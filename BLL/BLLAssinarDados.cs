@@ -91,7 +91,7 @@ namespace BLL
                     if (!response.IsSuccessful)
                     {
                         BLLGerenciarCertificado objBLLGerenciarCertificado = new BLLGerenciarCertificado();
-                        string fingerprint = objBLLGerenciarCertificado.ObterCerticatefingerprintDoAlias(alias_certificate);
+                        string fingerprint = objBLLGerenciarCertificado.ObterCertificateFingerprintDoAlias(alias_certificate);
 
                         if (fingerprint != string.Empty)
                         {

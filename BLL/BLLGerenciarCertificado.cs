@@ -1021,11 +1021,11 @@ namespace BLL
         }
 
         /// <summary>
-        /// obtem o cerificado fingerprint do alias
+        /// obtem o certificado fingerprint do alias
         /// </summary>
         /// <param name="alias"></param>
         /// <returns></returns>
-        public string ObterCerticatefingerprintDoAlias(string alias)
+        public string ObterCertificateFingerprintDoAlias(string alias)
         {
             string thumbPrint = string.Empty;
             try

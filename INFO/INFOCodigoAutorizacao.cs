@@ -13,14 +13,14 @@ namespace INFO
     }
 
     [JsonProperty("code_challenge")]
-    public string CodeChanllenge
+    public string CodeChallenge
     {
       get;
       set;
     }
 
     [JsonProperty("code_challenge_method")]
-    public string CodeChanllengeMethod
+    public string CodeChallengeMethod
     {
       get;
       set;

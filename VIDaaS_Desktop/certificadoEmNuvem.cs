@@ -33,7 +33,7 @@ namespace VIDaaS_Desktop
                 }
 
                 string strAlias = Program.frmPrincipal.AliasRequisicao;
-                string strFingerprint = new BLLGerenciarCertificado().ObterCerticatefingerprintDoAlias(strAlias);
+                string strFingerprint = new BLLGerenciarCertificado().ObterCertificateFingerprintDoAlias(strAlias);
                 INFOTokenAutorizacaoParametro objToken = new BLLGerenciarTokenAutorizacao().ObterTokenAutorizacaoValido(strFingerprint) ?? await autorizar(strAlias, strFingerprint);
                 if (objToken == null)
                     return;

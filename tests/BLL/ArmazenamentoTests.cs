@@ -66,9 +66,9 @@ namespace VIDaaS.Tests.BLL
             try
             {
                 var objBLL = new BLLGerenciarCertificado();
-                Assert.Equal(cert.Thumbprint, objBLL.ObterCerticatefingerprintDoAlias("alias-loja "));
+                Assert.Equal(cert.Thumbprint, objBLL.ObterCertificateFingerprintDoAlias("alias-loja "));
                 Assert.Equal("alias-loja", objBLL.ObterAliasCertificateDoThumbprint(cert.Thumbprint.ToLower()));
-                Assert.Equal(string.Empty, objBLL.ObterCerticatefingerprintDoAlias("outro"));
+                Assert.Equal(string.Empty, objBLL.ObterCertificateFingerprintDoAlias("outro"));
             }
             finally
             {

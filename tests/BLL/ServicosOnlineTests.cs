@@ -142,7 +142,7 @@ namespace VIDaaS.Tests.BLL
             {
                 Assert.Equal(ServidorTeste.Alias, objStatus.ListaCertificadoDigital[0].Alias);
                 Assert.Contains(objBLLCertificado.ListarCertificadosInstalados(), t => t.Item2.Thumbprint == objCertificado.Thumbprint);
-                Assert.Equal(objCertificado.Thumbprint, objBLLCertificado.ObterCerticatefingerprintDoAlias(ServidorTeste.Alias));
+                Assert.Equal(objCertificado.Thumbprint, objBLLCertificado.ObterCertificateFingerprintDoAlias(ServidorTeste.Alias));
                 Assert.Equal(ServidorTeste.Alias, objBLLCertificado.ObterAliasCertificateDoThumbprint(objCertificado.Thumbprint));
                 Assert.Equal(ServidorTeste.Cpf, objBLLCertificado.ObterCPFCNPJDoThumbprint(objCertificado.Thumbprint));
 
@@ -157,7 +157,7 @@ namespace VIDaaS.Tests.BLL
                 Assert.True(objBLLCertificado.IsCertificadoRemovidoSucesso(objCertificado));
             }
             Assert.Equal(string.Empty, objBLLCertificado.ObterCPFCNPJDoThumbprint(objCertificado.Thumbprint));
-            Assert.Equal(string.Empty, objBLLCertificado.ObterCerticatefingerprintDoAlias(ServidorTeste.Alias));
+            Assert.Equal(string.Empty, objBLLCertificado.ObterCertificateFingerprintDoAlias(ServidorTeste.Alias));
         }
 
         [Fact]
