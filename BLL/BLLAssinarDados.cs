@@ -22,11 +22,11 @@ namespace BLL
         {            
             INFOAssinaturaParametro objAssinaturaDigitalRetorno = null;
 
-            if (objInfoNamedPipe.ACAONamedPipe == 1)
+            if (objInfoNamedPipe.ACAONamedPipe == (int)INFOEnum.NAMEDPIPE_ACTIONS.ASSINATURA_DIGITAL)
 			{
                 objAssinaturaDigitalRetorno = await AssinarComCryptoAlg(objInfoNamedPipe, alias_certificate);
             }
-            else if (objInfoNamedPipe.ACAONamedPipe == 2)
+            else if (objInfoNamedPipe.ACAONamedPipe == (int)INFOEnum.NAMEDPIPE_ACTIONS.ASSINATURA_DIGITAL_SEM_HASH_CRYPTO_ALG)
             {
                 objAssinaturaDigitalRetorno = await AssinarSemCryptoAlg(objInfoNamedPipe, alias_certificate);
             }

@@ -63,7 +63,7 @@ namespace BLL
                     }
                     else
                     {
-                        if (validadeToken == null || validadeToken.TempoValidade == 0)
+                        if (validadeToken == null || validadeToken.TempoValidade == (int)INFOEnum.TEMPO_VALIDADE_TOKEN.USO)
                         {
                             restRequest.AddParameter("scope", "single_signature");                            
                         }

@@ -21,7 +21,7 @@ namespace BLL
         {
             INFOEncryptParametro objEncryptDecryptRetorno = null;
 
-            if (objInfoNamedPipe.ACAONamedPipe == 3)
+            if (objInfoNamedPipe.ACAONamedPipe == (int)INFOEnum.NAMEDPIPE_ACTIONS.ENCRYPT)
             {
                 objEncryptDecryptRetorno = await Encrypt(objInfoNamedPipe, alias_certificate);
             }
