@@ -273,8 +273,6 @@ namespace DAL
 
             try
             {
-                infoValidadeToken = new INFOValidadeToken();
-
                 using (var db = new LiteDatabase(DALGlobal.DbFullPath))
                 {
                     var collection = db.GetCollection<INFOValidadeToken>("ValidadeToken");
@@ -314,8 +312,7 @@ namespace DAL
                     // Obtém a coleção
                     var collection = db.GetCollection<INFOValidadeToken>("ValidadeToken");
 
-                    var lstCerts = collection.FindAll().ToList();
-                    lstValidadeToken = lstCerts;
+                    lstValidadeToken = collection.FindAll().ToList();
                 }
                 return lstValidadeToken;
             }

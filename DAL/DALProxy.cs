@@ -13,8 +13,6 @@ namespace DAL
 
             try
             {
-                infoProxy = new INFOProxy();
-
                 using (var db = new LiteDatabase(DALGlobal.DbFullPath))
                 {
                     // Obtém a coleção
@@ -80,9 +78,9 @@ namespace DAL
                 {
                     var collection = db.GetCollection<INFOProxy>("Proxy");
 
-                    int inti = collection.DeleteAll();
+                    int intRemovidos = collection.DeleteAll();
                     blnRetorno = false;
-                    if (inti > 0)
+                    if (intRemovidos > 0)
                     {
                         blnRetorno = true;
                     }

@@ -77,11 +77,11 @@ namespace DAL
             INFOTicket infoTicketRetorno = null;
             string calculatedHash = calcTicketHash(ticket);
 
-            foreach (INFOTicket ticketString in ListarTicketsInstalados())
+            foreach (INFOTicket objTicket in ListarTicketsInstalados())
             {
-                if (ticketString.ticketHash.Equals(calculatedHash))
+                if (objTicket.ticketHash.Equals(calculatedHash))
                 {
-                    infoTicketRetorno = ticketString;
+                    infoTicketRetorno = objTicket;
                     break;
                 }
             }

@@ -220,16 +220,16 @@ namespace BLL
                     MemoryStream objRecebidos = new MemoryStream();
                     while (true)
                     {
-                        byte[] intReadBytes = new byte[100000];
-                        int quantidadeBytesRead = ioStream.Read(intReadBytes, 0, intReadBytes.Length);
+                        byte[] bytLidos = new byte[100000];
+                        int quantidadeBytesRead = ioStream.Read(bytLidos, 0, bytLidos.Length);
                         if (quantidadeBytesRead == 0)
                             break;
 
                         // A requisição pode chegar em mais de uma leitura: junta os bytes até o JSON fechar
-                        objRecebidos.Write(intReadBytes, 0, quantidadeBytesRead);
-                        string nomeArquivo = System.Text.Encoding.UTF8.GetString(objRecebidos.ToArray());
-                        if (IsJsonCompleto(nomeArquivo))
-                            return nomeArquivo;
+                        objRecebidos.Write(bytLidos, 0, quantidadeBytesRead);
+                        string strRecebido = System.Text.Encoding.UTF8.GetString(objRecebidos.ToArray());
+                        if (IsJsonCompleto(strRecebido))
+                            return strRecebido;
                     }
                 }
                 catch(Exception ex)
