@@ -116,8 +116,7 @@ namespace BLL
 
                     string AuthorizationCode = response.ResponseUri.Query.Substring(response.ResponseUri.Query.IndexOf('=') + 1); // Pegando o JWT de retorno, para obter o Id do token.
                     var handlerLeitura = new JwtSecurityTokenHandler();
-                    var tokenLeitura = handlerLeitura.ReadToken(AuthorizationCode); // Lendo o JWT
-                    var jwtTokenLeitura = handlerLeitura.ReadToken(AuthorizationCode) as JwtSecurityToken;
+                    var jwtTokenLeitura = handlerLeitura.ReadToken(AuthorizationCode) as JwtSecurityToken; // Lendo o JWT
 
                     BLLGlobal.Instance.DescricaoAplicacao = jwtTokenLeitura.Payload["applicationName"].ToString();
 
@@ -172,9 +171,9 @@ namespace BLL
 						}						
 					}
 					
-					using (HttpWebResponse httpWebResponseIsUpdate = (HttpWebResponse)request.GetResponse())
+					using (HttpWebResponse httpWebResponse = (HttpWebResponse)request.GetResponse())
                     {
-                        using (Stream stream = httpWebResponseIsUpdate.GetResponseStream())
+                        using (Stream stream = httpWebResponse.GetResponseStream())
                         {
                             using (StreamReader reader = new StreamReader(stream))
                             {
@@ -185,7 +184,7 @@ namespace BLL
                                     while ((bytesRead = reader.BaseStream.Read(buffer, 0, buffer.Length)) > 0)
                                         ms.Write(buffer, 0, bytesRead);
 
-                                    TokenImagemQRCode = new Tuple<string, byte[]>(tokenLeitura.Id, ms.ToArray());
+                                    TokenImagemQRCode = new Tuple<string, byte[]>(jwtTokenLeitura.Id, ms.ToArray());
                                 }
                             }
                         }

@@ -26,7 +26,7 @@ namespace BLL
         private List<string> certificadosInstaladosThumbprint = null;
         public async Task<INFOCertificadoStatus> BoObterCertificadoDigital(string token)
         {
-            INFOCertificadoStatus objCertificadoDigitalBase64 = null;
+            INFOCertificadoStatus objCertificadoStatus = null;
             await Task.Run(() =>
             {
                 #region REQUISITANDO O CERTIFICADO DA API SERPRO API VIDAS
@@ -37,16 +37,16 @@ namespace BLL
                 var response = client.Execute(request);
                 if (!response.IsSuccessful)
                 {
-                    objCertificadoDigitalBase64 = null;
+                    objCertificadoStatus = null;
                 }
                 else
                 {
                     // Parse responses
-                    objCertificadoDigitalBase64 = JsonConvert.DeserializeObject<INFOCertificadoStatus>(response.Content);
+                    objCertificadoStatus = JsonConvert.DeserializeObject<INFOCertificadoStatus>(response.Content);
                 }
                 #endregion
             });
-            return objCertificadoDigitalBase64;
+            return objCertificadoStatus;
         }
         /// <summary>
         /// Retorna true caso true e salva os dados no banco de dados
@@ -69,11 +69,11 @@ namespace BLL
                 foreach (var item in lstCertificado)
                 {
                     // Cria o Objeto que a loja que guarda os certificados
-                    var certificadoBase64 = new X509Certificate2(System.Text.Encoding.UTF8.GetBytes(item.Certificado));
-                    certificadosInstaladosThumbprint.Add(certificadoBase64.Thumbprint);
-                    if (certificadoBase64.NotBefore > newerDate)
+                    var certificadoItem = new X509Certificate2(System.Text.Encoding.UTF8.GetBytes(item.Certificado));
+                    certificadosInstaladosThumbprint.Add(certificadoItem.Thumbprint);
+                    if (certificadoItem.NotBefore > newerDate)
                     {
-                        newerDate = certificadoBase64.NotBefore;
+                        newerDate = certificadoItem.NotBefore;
                         objCertificadoComDataMaisRecente = item;
                     }
                 }
@@ -235,19 +235,19 @@ namespace BLL
                         if (!ObterCPFCNPJDoCertificado(Convert.ToBase64String(item.RawData)).Equals(String.Empty)
                             && item.HasPrivateKey)
                         {
-                            uint propId = 0;
+                            uint tamanhoBuffer = 0;
                             try
                             {
                                 var handle = item.Handle;
                                 // Calcular o tamanho do buffer
-                                if (CertGetCertificateContextProperty(handle, CERT_KEY_PROV_INFO_PROP_ID, IntPtr.Zero, ref propId))
+                                if (CertGetCertificateContextProperty(handle, CERT_KEY_PROV_INFO_PROP_ID, IntPtr.Zero, ref tamanhoBuffer))
                                 {
                                     IntPtr buffer = IntPtr.Zero;
                                     try
                                     {
-                                        buffer = Marshal.AllocHGlobal((int)propId);
+                                        buffer = Marshal.AllocHGlobal((int)tamanhoBuffer);
                                         // Obter o provedor de criptografia do certificado
-                                        if (CertGetCertificateContextProperty(handle, CERT_KEY_PROV_INFO_PROP_ID, buffer, ref propId))
+                                        if (CertGetCertificateContextProperty(handle, CERT_KEY_PROV_INFO_PROP_ID, buffer, ref tamanhoBuffer))
                                         {                                            
                                             // Converter a propriedade em uma estrutura CRYPT_KEY_PROV_INFO
                                             var cryptKeyProvInfo = (CRYPT_KEY_PROV_INFO)Marshal.PtrToStructure(buffer, typeof(CRYPT_KEY_PROV_INFO));
@@ -314,18 +314,18 @@ namespace BLL
                         else if (!ObterCPFCNPJDoCertificado(Convert.ToBase64String(item.RawData)).Equals(String.Empty) 
                             && item.HasPrivateKey)
                         {
-                            uint propId = 0;
+                            uint tamanhoBuffer = 0;
                             try
                             {
                                 var handle = item.Handle;
                                 // Calcular o tamanho do buffer
-                                if (CertGetCertificateContextProperty(handle, CERT_KEY_PROV_INFO_PROP_ID, IntPtr.Zero, ref propId))
+                                if (CertGetCertificateContextProperty(handle, CERT_KEY_PROV_INFO_PROP_ID, IntPtr.Zero, ref tamanhoBuffer))
                                 {
                                     IntPtr buffer = IntPtr.Zero;
                                     try
                                     {
-                                        buffer = Marshal.AllocHGlobal((int)propId);
-                                        if (CertGetCertificateContextProperty(handle, CERT_KEY_PROV_INFO_PROP_ID, buffer, ref propId))
+                                        buffer = Marshal.AllocHGlobal((int)tamanhoBuffer);
+                                        if (CertGetCertificateContextProperty(handle, CERT_KEY_PROV_INFO_PROP_ID, buffer, ref tamanhoBuffer))
                                         {
                                             var cryptKeyProvInfo = (CRYPT_KEY_PROV_INFO)Marshal.PtrToStructure(buffer, typeof(CRYPT_KEY_PROV_INFO));
                                             if (cryptKeyProvInfo.ProvName != null)
@@ -376,16 +376,16 @@ namespace BLL
                 {
                     if (isA1(item.Item2) || isA3(item.Item2))
                     {
-                        bool isCertificadoEncontrado = true;
+                        bool isCertificadoNovo = true;
                         foreach (var itemCertificado in lstCertificados)
                         {
                             if (item.Item2.Thumbprint.Equals(itemCertificado.Item2.Thumbprint))
                             {
-                                isCertificadoEncontrado = false;
+                                isCertificadoNovo = false;
                                 break;
                             }
                         }
-                        if (isCertificadoEncontrado)
+                        if (isCertificadoNovo)
                             lstCertificados.Add(item);
                     }
                 }
@@ -427,18 +427,18 @@ namespace BLL
                         if (!ObterCPFCNPJDoCertificado(Convert.ToBase64String(item.RawData)).Equals(String.Empty)
                             && item.HasPrivateKey)
                         {
-                            uint propId = 0;
+                            uint tamanhoBuffer = 0;
                             try
                             {
                                 var handle = item.Handle;
                                 // Calcular o tamanho do buffer
-                                if (CertGetCertificateContextProperty(handle, CERT_KEY_PROV_INFO_PROP_ID, IntPtr.Zero, ref propId))
+                                if (CertGetCertificateContextProperty(handle, CERT_KEY_PROV_INFO_PROP_ID, IntPtr.Zero, ref tamanhoBuffer))
                                 {
                                     IntPtr buffer = IntPtr.Zero;
                                     try
                                     {
-                                        buffer = Marshal.AllocHGlobal((int)propId);
-                                        if (CertGetCertificateContextProperty(handle, CERT_KEY_PROV_INFO_PROP_ID, buffer, ref propId))
+                                        buffer = Marshal.AllocHGlobal((int)tamanhoBuffer);
+                                        if (CertGetCertificateContextProperty(handle, CERT_KEY_PROV_INFO_PROP_ID, buffer, ref tamanhoBuffer))
                                         {
                                             var cryptKeyProvInfo = (CRYPT_KEY_PROV_INFO)Marshal.PtrToStructure(buffer, typeof(CRYPT_KEY_PROV_INFO));
                                             if (cryptKeyProvInfo.ProvName != null)
@@ -480,18 +480,18 @@ namespace BLL
                                     {
                                         if (item.Thumbprint.Equals(itemCertificadoWindows.Item2.Thumbprint))
                                         {
-                                            uint propId = 0;
+                                            uint tamanhoBuffer = 0;
                                             try
                                             {
                                                 var handle = item.Handle;
                                                 // Calcular o tamanho do buffer
-                                                if (CertGetCertificateContextProperty(handle, CERT_KEY_PROV_INFO_PROP_ID, IntPtr.Zero, ref propId))
+                                                if (CertGetCertificateContextProperty(handle, CERT_KEY_PROV_INFO_PROP_ID, IntPtr.Zero, ref tamanhoBuffer))
                                                 {
                                                     IntPtr buffer = IntPtr.Zero;
                                                     try
                                                     {
-                                                        buffer = Marshal.AllocHGlobal((int)propId);
-                                                        if (CertGetCertificateContextProperty(handle, CERT_KEY_PROV_INFO_PROP_ID, buffer, ref propId))
+                                                        buffer = Marshal.AllocHGlobal((int)tamanhoBuffer);
+                                                        if (CertGetCertificateContextProperty(handle, CERT_KEY_PROV_INFO_PROP_ID, buffer, ref tamanhoBuffer))
                                                         {
                                                             var cryptKeyProvInfo = (CRYPT_KEY_PROV_INFO)Marshal.PtrToStructure(buffer, typeof(CRYPT_KEY_PROV_INFO));
                                                             if (cryptKeyProvInfo.ProvName != null)
@@ -975,7 +975,7 @@ namespace BLL
 
         public string ObterNomeDoSubjectCertificado(string subject)
         {
-            string cpfCnpj = String.Empty;
+            string nome = String.Empty;
             try
             {
                 var splitedsubject = subject.Split(',');
@@ -983,8 +983,8 @@ namespace BLL
                 {
                     if (str.Contains("CN="))
                     {
-                        cpfCnpj = str.Split(':')[0].Replace("CN=","");
-                        cpfCnpj = cpfCnpj.Replace("\"","");
+                        nome = str.Split(':')[0].Replace("CN=","");
+                        nome = nome.Replace("\"","");
                         break;
                     }
                 }
@@ -993,7 +993,7 @@ namespace BLL
             {
                 throw error;
             }
-            return cpfCnpj;
+            return nome;
         }
 
         /// <summary>
