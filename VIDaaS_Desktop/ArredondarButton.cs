@@ -11,7 +11,6 @@ namespace VIDaaS_Desktop
         {
             Rectangle r;
 
-            r = new Rectangle();
             r = pButton.ClientRectangle;
 
             using (GraphicsPath gp = new GraphicsPath())

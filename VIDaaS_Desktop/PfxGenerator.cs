@@ -30,19 +30,19 @@ namespace VIDaaS_Desktop
 
             var certBytes = Convert.FromBase64String(base64Cert);
             // Carrega apenas o certificado do PEM
-            var autoAssignedCert = new X509Certificate2(certBytes);
+            var pemCert = new X509Certificate2(certBytes);
 
-            if(!rsaKey.ExportParameters(false).Modulus.SequenceEqual(autoAssignedCert.GetRSAPublicKey().ExportParameters(false).Modulus))
+            if(!rsaKey.ExportParameters(false).Modulus.SequenceEqual(pemCert.GetRSAPublicKey().ExportParameters(false).Modulus))
             {
                 System.Diagnostics.Debug.WriteLine("keys dont match 2 ! ***********");
             }
 
-            X509Certificate2 fullCert = autoAssignedCert;
+            X509Certificate2 fullCert = pemCert;
 
             // Associa a chave privada do RSA ao certificado
             if (!ignorePrivateKey)
             {
-                fullCert = autoAssignedCert.CopyWithPrivateKey(rsaKey);
+                fullCert = pemCert.CopyWithPrivateKey(rsaKey);
             }
             return fullCert;
         }

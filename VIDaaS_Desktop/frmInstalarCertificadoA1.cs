@@ -74,8 +74,8 @@ namespace VIDaaS_Desktop
 
                     if (restClientToken.Success)
                     {
-                        JObject or = JObject.Parse(restClientToken.ResponseMessage);
-                        cert = (string)(or["b64"] ?? or["B64"]);
+                        JObject resposta = JObject.Parse(restClientToken.ResponseMessage);
+                        cert = (string)(resposta["b64"] ?? resposta["B64"]);
                     }
                 }
 

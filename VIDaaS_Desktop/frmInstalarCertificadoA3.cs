@@ -4,7 +4,6 @@ using System.Data;
 using System.Diagnostics;
 using System.Drawing;
 using System.Linq;
-using System.Text;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
@@ -101,7 +100,7 @@ namespace VIDaaS_Desktop
 
 
                 string cert = null;
-                // 2. Gerar a requisição de emissão
+                // Gerar a requisição de emissão
 
                 X509Certificate2 certificate = null;
 
@@ -118,17 +117,17 @@ namespace VIDaaS_Desktop
                     System.Diagnostics.Debug.WriteLine("Response REST Message: " + restClientToken.ResponseMessage);
                     if (restClientToken.Success)
                     {
-                        JObject or = JObject.Parse(restClientToken.ResponseMessage);
-                        if (!or.ContainsKey("b64"))
+                        JObject resposta = JObject.Parse(restClientToken.ResponseMessage);
+                        if (!resposta.ContainsKey("b64"))
                         {
-                            if (or.ContainsKey("B64"))
+                            if (resposta.ContainsKey("B64"))
                             {
-                                cert  = (string)or["B64"];
+                                cert  = (string)resposta["B64"];
                             }
                         }
                         else
                         {
-                            cert = (string)or["b64"];
+                            cert = (string)resposta["b64"];
                         }
 
                         if (cert != null)
@@ -298,7 +297,7 @@ namespace VIDaaS_Desktop
 
                 Debug.WriteLine(ex.ToString());
                 this.barInstalando.Invoke(new MethodInvoker(() => { barInstalando.Value = 0; }));
-                DialogResult result = MsgBox.Show(ex.Message, "Erro", MsgBox.Buttons.OK, MsgBox.Icon.Error, MsgBox.AnimateStyle.FadeIn, this.Location);
+                MsgBox.Show(ex.Message, "Erro", MsgBox.Buttons.OK, MsgBox.Icon.Error, MsgBox.AnimateStyle.FadeIn, this.Location);
             }
             finally
             {
@@ -357,7 +356,7 @@ namespace VIDaaS_Desktop
             {
                 Debug.WriteLine(ex.ToString());
                 BLL.BLLGlobal.LOG.Error(" Formulário: frmInstalarCertificadoA3 || Método:  frmInstalarCertificadoA3_Load(object sender, EventArgs e) -->  " + ex.Message);
-                DialogResult result = MsgBox.Show(ex.Message, "Erro", MsgBox.Buttons.OK, MsgBox.Icon.Error, MsgBox.AnimateStyle.FadeIn, this.Location);
+                MsgBox.Show(ex.Message, "Erro", MsgBox.Buttons.OK, MsgBox.Icon.Error, MsgBox.AnimateStyle.FadeIn, this.Location);
             }
         }
 

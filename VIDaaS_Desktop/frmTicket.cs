@@ -40,7 +40,7 @@ namespace VIDaaS_Desktop
         private Label lblA3;
         private ComboBox cboA3;
         private CheckBox chkA3todos;
-        private Button button2;
+        private Button btnDuvidas;
         private System.ComponentModel.IContainer components = null;
 
         public frmTicket(Rectangle workingArea, Boolean A3)
@@ -103,7 +103,7 @@ namespace VIDaaS_Desktop
             dictCapi.Clear();
 
             List<ReaderInfo> readers = null;
-            bool debug = false;
+            bool cartaoPresente = false;
 
             try
             {
@@ -119,7 +119,7 @@ namespace VIDaaS_Desktop
                         Debug.WriteLine("Leitora: " + r.Name);
                         Debug.WriteLine("  Cartão inserido: " + (r.CardPresent ? "Sim" : "Não"));
                         if (r.CardPresent)
-                            debug = true;
+                            cartaoPresente = true;
                     }
                 }
             }
@@ -137,7 +137,7 @@ namespace VIDaaS_Desktop
             {
                 addProviders(root, readers, false);
 
-                if (dictProviders.Count==0 && debug)
+                if (dictProviders.Count==0 && cartaoPresente)
                 {
                     addProviders(root, readers, true);
                 }
@@ -157,12 +157,12 @@ namespace VIDaaS_Desktop
                 string name = names[i]; //Microsoft Smart Card Key Storage Provider
                 string text = name;
                 string capi = "";
-                bool capib = false;
+                bool isCapi = false;
 
-                bool flag=false;
+                bool encontrado=false;
 
                 if(chkA3todos.Checked)
-                    flag = true;
+                    encontrado = true;
                 else
                 {
                     foreach (Provider provider in root.providers)
@@ -171,10 +171,10 @@ namespace VIDaaS_Desktop
                         {
                             if (force)
                             {
-                                flag = true;
+                                encontrado = true;
                                 text = provider.providerText;
                                 capi = provider.providerCapiName;
-                                capib = provider.capi;
+                                isCapi = provider.capi;
                                 break;
                             }
                             else
@@ -186,34 +186,34 @@ namespace VIDaaS_Desktop
                                     {
                                         if (r.CardPresent && r.Name.ToLower().Contains(tag.ToLower()))
                                         {
-                                            flag = true;
+                                            encontrado = true;
                                             text = provider.providerText;
                                             capi = provider.providerCapiName;
-                                            capib = provider.capi;
+                                            isCapi = provider.capi;
                                             break;
                                         }
                                     }
-                                    if (flag)
+                                    if (encontrado)
                                     {
                                         break;
                                     }
                                 }
                             }
                         }
-                        if (flag)
+                        if (encontrado)
                         {
                             break;
                         }
                     }
                 }
 
-                if (flag)
+                if (encontrado)
                 {
 
                     cboA3.Items.Add(text);
                     dictProviders.Add(text, name);
                     dictCapiProviders.Add(text, capi);
-                    dictCapi.Add(text, capib);
+                    dictCapi.Add(text, isCapi);
                 }
             }
             if (dictProviders.Count==1)
@@ -284,7 +284,7 @@ namespace VIDaaS_Desktop
             catch (Exception ex)
             {
                 BLL.BLLGlobal.LOG.Error(" Formulário: frmTicket || Método:  frmTicket_Click(object sender, EventArgs e) -->  " + ex.Message);
-                DialogResult dr = MsgBox.Show(ex.Message, "Erro", MsgBox.Buttons.OK, MsgBox.Icon.Error, MsgBox.AnimateStyle.FadeIn, this.Location);
+                MsgBox.Show(ex.Message, "Erro", MsgBox.Buttons.OK, MsgBox.Icon.Error, MsgBox.AnimateStyle.FadeIn, this.Location);
             }
         }
 
@@ -293,7 +293,7 @@ namespace VIDaaS_Desktop
             fillA3Providers();
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void btnInstalar_Click(object sender, EventArgs e)
         {
             if (txtTicket.Text.Length < 6 || txtSenha.Text.Length < 6 || (A3 && cboA3.SelectedIndex==-1))
             {
@@ -303,9 +303,9 @@ namespace VIDaaS_Desktop
             {
                 string provider = dictProviders[cboA3.SelectedItem.ToString()];
                 string capi = dictCapiProviders[cboA3.SelectedItem.ToString()];
-                bool capib = dictCapi[cboA3.SelectedItem.ToString()];
+                bool isCapi = dictCapi[cboA3.SelectedItem.ToString()];
 
-                frmInstalarCertificadoA3 frmInstalarCertificadoA3 = new frmInstalarCertificadoA3(workingArea, txtTicket.Text, txtSenha.Text, provider, capi, capib);
+                frmInstalarCertificadoA3 frmInstalarCertificadoA3 = new frmInstalarCertificadoA3(workingArea, txtTicket.Text, txtSenha.Text, provider, capi, isCapi);
                 frmInstalarCertificadoA3.ShowDialog();
                 frmInstalarCertificadoA3.Dispose();
                 if (frmInstalarCertificadoA3.success)
@@ -351,7 +351,7 @@ namespace VIDaaS_Desktop
             }
         }
 
-        private void button2_Click(object sender, EventArgs e)
+        private void btnDuvidas_Click(object sender, EventArgs e)
         {
             var psi = new ProcessStartInfo
             {
@@ -484,7 +484,7 @@ namespace VIDaaS_Desktop
             this.lblA3 = new Label();
             this.cboA3 = new ComboBox();
             this.chkA3todos = new CheckBox();
-            this.button2 = new Button();
+            this.btnDuvidas = new Button();
             ((System.ComponentModel.ISupportInitialize)(this.pbLogo)).BeginInit();
             this.SuspendLayout();
             // 
@@ -539,7 +539,7 @@ namespace VIDaaS_Desktop
             this.btnInstalar.Size = new Size(321, 66);
             this.btnInstalar.TabIndex = 18;
             this.btnInstalar.UseVisualStyleBackColor = false;
-            this.btnInstalar.Click += new EventHandler(this.button1_Click);
+            this.btnInstalar.Click += new EventHandler(this.btnInstalar_Click);
             // 
             // label1
             // 
@@ -622,25 +622,25 @@ namespace VIDaaS_Desktop
             this.chkA3todos.Visible = false;
             this.chkA3todos.CheckedChanged += new EventHandler(this.chkA3todos_CheckedChanged);
             // 
-            // button2
+            // btnDuvidas
             // 
-            this.button2.Anchor = AnchorStyles.Left | AnchorStyles.Right;
-            this.button2.BackColor = Color.Transparent;
-            this.button2.BackgroundImage = VIDaaS_Desktop.Properties.Resources.duvidas;
-            this.button2.BackgroundImageLayout = ImageLayout.Zoom;
-            this.button2.FlatAppearance.BorderSize = 0;
-            this.button2.FlatAppearance.MouseDownBackColor = Color.Transparent;
-            this.button2.FlatAppearance.MouseOverBackColor = Color.Transparent;
-            this.button2.FlatStyle = FlatStyle.Flat;
-            this.button2.Font = new Font("Microsoft Sans Serif", 12F, FontStyle.Bold, GraphicsUnit.Point);
-            this.button2.ForeColor = SystemColors.ControlLightLight;
-            this.button2.Location = new Point(20, 471);
-            this.button2.Margin = new Padding(3, 2, 3, 2);
-            this.button2.Name = "button2";
-            this.button2.Size = new Size(112, 27);
-            this.button2.TabIndex = 27;
-            this.button2.UseVisualStyleBackColor = false;
-            this.button2.Click += new EventHandler(this.button2_Click);
+            this.btnDuvidas.Anchor = AnchorStyles.Left | AnchorStyles.Right;
+            this.btnDuvidas.BackColor = Color.Transparent;
+            this.btnDuvidas.BackgroundImage = VIDaaS_Desktop.Properties.Resources.duvidas;
+            this.btnDuvidas.BackgroundImageLayout = ImageLayout.Zoom;
+            this.btnDuvidas.FlatAppearance.BorderSize = 0;
+            this.btnDuvidas.FlatAppearance.MouseDownBackColor = Color.Transparent;
+            this.btnDuvidas.FlatAppearance.MouseOverBackColor = Color.Transparent;
+            this.btnDuvidas.FlatStyle = FlatStyle.Flat;
+            this.btnDuvidas.Font = new Font("Microsoft Sans Serif", 12F, FontStyle.Bold, GraphicsUnit.Point);
+            this.btnDuvidas.ForeColor = SystemColors.ControlLightLight;
+            this.btnDuvidas.Location = new Point(20, 471);
+            this.btnDuvidas.Margin = new Padding(3, 2, 3, 2);
+            this.btnDuvidas.Name = "btnDuvidas";
+            this.btnDuvidas.Size = new Size(112, 27);
+            this.btnDuvidas.TabIndex = 27;
+            this.btnDuvidas.UseVisualStyleBackColor = false;
+            this.btnDuvidas.Click += new EventHandler(this.btnDuvidas_Click);
             // 
             // frmTicket
             // 
@@ -648,7 +648,7 @@ namespace VIDaaS_Desktop
             this.AutoSizeMode = AutoSizeMode.GrowAndShrink;
             this.BackColor = Color.White;
             this.ClientSize = new Size(356, 509);
-            this.Controls.Add(this.button2);
+            this.Controls.Add(this.btnDuvidas);
             this.Controls.Add(this.chkA3todos);
             this.Controls.Add(this.cboA3);
             this.Controls.Add(this.lblA3);

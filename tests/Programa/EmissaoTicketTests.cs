@@ -77,7 +77,7 @@ namespace VIDaaS.Tests.Programa
             {
                 ((TextBox)Campo(f, "txtTicket")).Text = "12345";
                 ((TextBox)Campo(f, "txtSenha")).Text = "emissao123";
-                Clicar(f, "button1_Click");
+                Clicar(f, "btnInstalar_Click");
             });
             Assert.True(InterfaceTeste.Esperar(() => ui.Janelas().Any(j => j.Contains("Campos inválidos"))));
             Assert.DoesNotContain(ui.Encerrar(), j => j.Contains("frmInstalarCertificadoA1"));
