@@ -41,12 +41,12 @@ namespace BLL.Criptografia
             }
         }
 
-        public static string DecryptString(string AString, byte[] Key, byte[] IV)
+        public static string DecryptString(string textDecrypt, byte[] Key, byte[] IV)
         {
             string retorno = null;
             try
             {
-                byte[] TextBytes = Convert.FromBase64String(AString);
+                byte[] TextBytes = Convert.FromBase64String(textDecrypt);
                 using (Aes AES = Aes.Create())
                 {
                     AES.Padding = PaddingMode.Zeros;

@@ -14,7 +14,7 @@ namespace BLL
     {
         private static NamedPipeServerStream server = new NamedPipeServerStream("VIDaaS", PipeDirection.InOut, 1, PipeTransmissionMode.Byte, (PipeOptions)0x20000000 /* PipeOptions.CurrentUserOnly, ausente nos assemblies de referência do net48 */);
         public static bool continuaCountDownTime = false;
-        private static StreamString ss = new StreamString(server);
+        private static StreamString streamString = new StreamString(server);
         public static void StopServer()
         {
             if (server != null)
@@ -65,7 +65,7 @@ namespace BLL
                                 }
 
                                 if (BLLGlobal.Instance.GravaLogCompleto.Equals("Y")) BLLGlobal.LOG.Info($" Classe:  GerenciarServidorNamedPipes() --> Aguardando recebimento de dados...");
-                                string textEntrada = ss.ReadString();
+                                string textEntrada = streamString.ReadString();
 
                                 if (textEntrada != string.Empty)
                                 {
@@ -117,7 +117,7 @@ namespace BLL
                                 if (server.IsConnected)
                                 {
                                     if (BLLGlobal.Instance.GravaLogCompleto.Equals("Y")) BLLGlobal.LOG.Info($" Classe:  GerenciarServidorNamedPipes() --> Não foi possível realizar a assinatura.");
-                                    ss.WriteString("Não foi possível realizar a assinatura.");
+                                    streamString.WriteString("Não foi possível realizar a assinatura.");
                                     if (BLLGlobal.Instance.GravaLogCompleto.Equals("Y")) BLLGlobal.LOG.Info($" Classe:  GerenciarServidorNamedPipes() --> Desconectando...");
                                     server.Disconnect();
                                     if (BLLGlobal.Instance.GravaLogCompleto.Equals("Y")) BLLGlobal.LOG.Info($" Classe:  GerenciarServidorNamedPipes() --> Desconectado...");
@@ -134,7 +134,7 @@ namespace BLL
                                     try
                                     {
                                         if (BLLGlobal.Instance.GravaLogCompleto.Equals("Y")) BLLGlobal.LOG.Info($" Classe:  GerenciarServidorNamedPipes() --> Desconectando...");
-                                        ss.WriteString(ex.Message);
+                                        streamString.WriteString(ex.Message);
                                         server.Disconnect();
                                         if (BLLGlobal.Instance.GravaLogCompleto.Equals("Y")) BLLGlobal.LOG.Info($" Classe:  GerenciarServidorNamedPipes() --> Desconectado...");
                                     }
@@ -166,9 +166,9 @@ namespace BLL
             {
                 if (server.IsConnected)
                 {
-                    if (ss != null)
+                    if (streamString != null)
                     {
-                        ss.WriteString(jsonAssinaturaDigital);
+                        streamString.WriteString(jsonAssinaturaDigital);
                         if (BLLGlobal.Instance.GravaLogCompleto.Equals("Y")) BLLGlobal.LOG.Info($" Classe:  GerenciarServidorNamedPipes() --> Dados retornados ao cliente: {jsonAssinaturaDigital}");
                                                 
                     }
